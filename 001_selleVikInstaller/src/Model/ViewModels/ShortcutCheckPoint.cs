@@ -1,0 +1,266 @@
+using IWshRuntimeLibrary;
+using Microsoft.WindowsAPICodePack.Shell;
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+
+namespace selleVik.Installer.Model.ViewModels
+{
+    public class ShortcutCheckPoint
+    {
+        private static string appName { get; set; } = "师大易教";//软件名称
+        private static string Desktop { get; set; }//桌面路径
+        private static string AppsInkFolder { get; set; }//优课工具文件夹目录
+        public static void ShortcutCheck()
+        {
+            Desktop = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+            //默认
+            string source = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonPrograms), appName + ".lnk");
+            if (File.Exists(source)) File.Delete(source);
+            AppsInkFolder = Path.Combine(Desktop, "瑞课工具");
+            if (Directory.Exists(AppsInkFolder)) Directory.Delete(AppsInkFolder, true);
+            //创建优课工具夹
+            AppsInkFolder = Path.Combine(Desktop, appName + "工具");
+            var oldPath = Path.Combine("D:\\ApplicationData\\", appName + "工具");
+            if (Directory.Exists(oldPath)) Directory.Delete(oldPath, true);
+            if (!Directory.Exists(AppsInkFolder))
+            {
+                try
+                {
+                    Directory.CreateDirectory(AppsInkFolder);
+                }
+                catch (Exception ex)
+                {
+                    Log.Error("创建快捷方式错误：" + ex.ToString());
+                }
+            }
+
+            //查找启动图标
+            var laucherPath = FindLayoutController();
+            if (string.IsNullOrWhiteSpace(laucherPath))
+            {
+                Log.Warn($"查找启动文件失败，请稍后重试或重新安装。");
+            }
+            var ink = FindLauncherInk(laucherPath);
+            if (!string.IsNullOrWhiteSpace(laucherPath) && string.IsNullOrWhiteSpace(ink))
+            {
+                ink = Path.Combine(Desktop, appName + ".lnk");
+                if (File.Exists(ink))
+                {
+                    File.Delete(ink);
+                }
+                CreateShortcutOnDesktop(appName, laucherPath);
+            }
+            //删除快捷方式
+            try
+            {
+                var lnks = Directory.GetFiles(AppsInkFolder, "*.lnk");
+                foreach (var iPath in lnks)
+                {
+                    File.Delete(iPath);
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Error("检测快捷方式->删除快捷方式错误:" + ex.ToString());
+            }
+            //获取当前桌面面板列表
+            var appInfos = FunctionPanelGroupsModel.GetPanelGroups().Where(a => !string.IsNullOrEmpty(a.RelativeExePath) && a.GroupIndex != -1).ToList();
+            try
+            {
+                foreach (var item in appInfos)
+                {
+                    var filePath = Path.Combine(Common.InstallerPath, item.RelativeExePath);
+                    if (!File.Exists(filePath))
+                    {
+                        continue;
+                    }
+                    CreateShortcut(item);
+                }
+
+                Task.Run(async () => {
+                    var setting = await Messager.SettingHelper.GetSettingAsync();
+                    if (setting?.UserType == UserType.Teacher && setting?.ComputerType == ComputerType.Teaching && (setting?.DeviceRole == "1" || setting?.DeviceRole == "2"))
+                    {
+                        CreateHelpShortcut(AppsInkFolder);
+                    }
+                });
+            }
+            catch (Exception ex)
+            {
+                Log.Error("创建App快捷方式错误：" + ex.ToString());
+            }
+        }
+
+        private static void CreateHelpShortcut(string directory)
+        {
+            string targetPath = Path.Combine(Common.InstallerPath, "Service", "MsgWindows.exe");
+            var shortcutName = "求助";
+            var shortcutPath = Path.Combine(directory, string.Format("{0}.lnk", shortcutName));
+            var shell = new WshShell();
+            var shortcut = (IWshShortcut)shell.CreateShortcut(shortcutPath);
+
+            shortcut.TargetPath = targetPath;
+            shortcut.WorkingDirectory = Path.GetDirectoryName(targetPath);
+            shortcut.WindowStyle = 1;
+            shortcut.Description = "发送求助消息";
+            shortcut.IconLocation = targetPath;
+            shortcut.Save();
+        }
+
+        private static string FindLayoutController()
+        {
+            var path = Path.Combine(Common.InstallerPath, "bin", "selleVik.LayoutController.exe");
+            if (File.Exists(path))
+            {
+                return path;
+            }
+            else
+            {
+                return "";
+            }
+        }
+
+
+        private static string FindLauncherInk(string laucherPath)
+        {
+            var lnks = Directory.GetFiles(Desktop);
+            var path = "";
+            foreach (var iPath in lnks)
+            {
+                if (!iPath.EndsWith(".lnk", StringComparison.OrdinalIgnoreCase))
+                {
+                    continue;
+                }
+                var target = GetShortcutTargetFile(iPath);
+
+                if (target == laucherPath)
+                {
+                    path = iPath;
+                }
+            }
+            return path;
+        }
+        /// <summary>
+        /// 获取快捷方式所连接的目标路径
+        /// </summary>
+        /// <param name="shortcutFilename"></param>
+        /// <returns></returns>
+        public static string GetShortcutTargetFile(string shortcutFilename)
+        {
+            Type t = Type.GetTypeFromProgID("WScript.Shell");
+            object shell = Activator.CreateInstance(t);
+            object link = t.InvokeMember("CreateShortCut",
+                BindingFlags.InvokeMethod, null, shell, new object[] { shortcutFilename });
+            string path = link.GetType().InvokeMember("TargetPath",
+                BindingFlags.GetProperty, null, link, null) as string;
+            return path;
+        }
+        /// <summary>
+        /// 在桌面创建指定文件的快捷方式
+        /// </summary>
+        /// <param name="shortcutName">快捷方式名字</param>
+        /// <param name="targetPath">目标文件</param>
+        /// <param name="description">快捷方式描述</param>
+        /// <param name="iconLocation">快捷方式图标</param>
+        public static void CreateShortcutOnDesktop(string shortcutName, string targetPath, string description = null, string iconLocation = null)
+        {
+            string desktop = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+            CreateShortcut(desktop, shortcutName, targetPath, description, iconLocation);
+        }
+
+        /// <summary>
+        /// 创建快捷方式
+        /// </summary>
+        /// <param name="directory">快捷方式存储目录</param>
+        /// <param name="shortcutName">快捷方式名字</param>
+        /// <param name="targetPath">目标文件</param>
+        /// <param name="description">快捷方式描述</param>
+        /// <param name="iconLocation">快捷方式图标</param>
+        public static void CreateShortcut(string directory, string shortcutName, string targetPath,
+            string description = null, string iconLocation = null)
+        {
+            if (!Directory.Exists(directory))
+            {
+                Directory.CreateDirectory(directory);
+            }
+
+            string shortcutPath = Path.Combine(directory, string.Format("{0}.lnk", shortcutName));
+            var shell = new WshShell();
+            IWshShortcut shortcut = (IWshShortcut)shell.CreateShortcut(shortcutPath);
+
+            shortcut.TargetPath = targetPath;
+            shortcut.WorkingDirectory = Path.GetDirectoryName(targetPath);
+            shortcut.WindowStyle = 1;
+            shortcut.Description = description;
+            shortcut.IconLocation = string.IsNullOrWhiteSpace(iconLocation) ? targetPath : iconLocation;
+            shortcut.Save();
+        }
+
+        /// <summary>
+        /// 创建应用类型快捷方式
+        /// </summary>
+        /// <param name="appitem"></param>
+        public static void CreateShortcut(FunctionPanelGroupsModel appitem)
+        {
+            string relativePath = Path.Combine(Common.InstallerPath, appitem.RelativeExePath);
+            var ink = FindAppInk(relativePath);
+            if (string.IsNullOrWhiteSpace(ink))
+            {
+
+                using (ShellObject k = ShellObject.FromParsingName(relativePath))
+                {
+                    if (!string.IsNullOrWhiteSpace(k.Properties.System.FileDescription.Value))
+                    {
+
+                        string desktop = appitem.Name;
+                        if (Desktop == null)
+                        {
+                            Desktop = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+                        }
+                        ink = Path.Combine(Desktop, desktop + ".lnk");
+                        if (File.Exists(ink))
+                        {
+                            File.Delete(ink);
+                        }
+                        CreateShortcut(AppsInkFolder, desktop, relativePath);
+
+                    }
+
+                }
+            }
+        }
+
+        public static string FindAppInk(string appPath)
+        {
+            if (string.IsNullOrEmpty(AppsInkFolder))
+            {
+                GetAppsInkFolder();
+            }
+            var lnks = Directory.GetFiles(AppsInkFolder);
+            var path = "";
+            foreach (var iPath in lnks)
+            {
+                if (!iPath.EndsWith(".lnk", StringComparison.OrdinalIgnoreCase))
+                {
+                    continue;
+                }
+                var target = GetShortcutTargetFile(iPath);
+                if (string.Compare(target, appPath, true) == 0)
+                {
+                    path = iPath;
+                    break;
+                }
+            }
+            return path;
+        }
+
+        private static void GetAppsInkFolder()
+        {
+            if (Desktop == null) Desktop = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+            AppsInkFolder = Path.Combine(Desktop, appName + "工具");
+        }
+    }
+}
