@@ -1,6 +1,7 @@
 using log4net;
 using log4net.Appender;
 using log4net.Core;
+using log4net.Layout;
 using System;
 using System.Collections.Generic;
 using System.IO;

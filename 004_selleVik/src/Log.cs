@@ -101,7 +101,26 @@ namespace selleVik
         [Conditional("DEBUG")] public static void DebugFormat(string format, params object[] args) => logger.DebugFormat(format, args);
         [Conditional("DEBUG")] public static void DebugFormat(IFormatProvider provider, string format, params object[] args) => logger.DebugFormat(provider, format, args);
 
-        public static string FileName { get; }
+        /// <summary>
+        /// Moves this channel's rolling files into <paramref name="logFolder"/> under the same names,
+        /// keeping <paramref name="maxFileCount"/> files of at most <paramref name="maxLength"/> bytes.
+        /// </summary>
+        public static void Open(string logFolder, int maxFileCount, int maxLength)
+        {
+            foreach (var appender in logger.Logger.Repository.GetAppenders())
+            {
+                if (appender is RollingFileAppender rolling_appender)
+                {
+                    rolling_appender.File = Path.Combine(logFolder, Path.GetFileName(rolling_appender.File));
+                    rolling_appender.MaxSizeRollBackups = maxFileCount - 1;
+                    rolling_appender.MaxFileSize = maxLength;
+                    rolling_appender.ActivateOptions();
+                    FileName = rolling_appender.File;
+                }
+            }
+        }
+
+        public static string FileName { get; private set; }
         public static string AppName { get; }
     }
 }

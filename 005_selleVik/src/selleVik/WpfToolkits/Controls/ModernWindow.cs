@@ -272,10 +272,11 @@ namespace selleVik.WpfToolkits.Controls
                         // Each side of the margin adds the gap between the monitor bounds and its
                         // work area to the base margin. For example, with a 40 px taskbar at the
                         // bottom, Bounds.Bottom minus WorkingArea.Bottom is 40, so the bottom
-                        // margin becomes 8 + 40 = 48 before the DPI conversion. This keeps the
-                        // content out from under the taskbar.
-                        _partRoot.Margin = new Thickness(margin + currentScreen.Bounds.Left - currentScreen.WorkingArea.Left,
-                                                        margin + currentScreen.Bounds.Top - currentScreen.WorkingArea.Top,
+                        // margin becomes 8 + 40 = 48 before the DPI conversion; on the left and
+                        // top the gap is WorkingArea minus Bounds. This keeps the content out
+                        // from under the taskbar.
+                        _partRoot.Margin = new Thickness(margin + currentScreen.WorkingArea.Left - currentScreen.Bounds.Left,
+                                                        margin + currentScreen.WorkingArea.Top - currentScreen.Bounds.Top,
                                                         margin + currentScreen.Bounds.Right - currentScreen.WorkingArea.Right,
                                                         margin + currentScreen.Bounds.Bottom - currentScreen.WorkingArea.Bottom).BackChangeforDPI();
                         // For an opaque window, the maximized state is turned into a Normal window

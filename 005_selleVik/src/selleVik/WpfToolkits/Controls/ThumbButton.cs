@@ -1,4 +1,3 @@
-using selleVik.Logging;
 using System;
 using System.Linq;
 using System.Windows;

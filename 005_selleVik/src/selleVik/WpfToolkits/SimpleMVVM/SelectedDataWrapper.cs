@@ -7,8 +7,7 @@ namespace selleVik.WpfToolkits.SimpleMVVM
     public class SelectedDataWrapper<T> : ObservableCollection<T>
     {
         /// <summary>
-        /// Starts with no items; SelectedIndex and SelectedNum keep their initial 0 until a
-        /// selection is made.
+        /// Starts with no items and no selection: SelectedIndex -1, SelectedNum 0.
         /// </summary>
         public SelectedDataWrapper()
         {
@@ -87,7 +86,7 @@ namespace selleVik.WpfToolkits.SimpleMVVM
             }
         }
 
-        private int _selectedIndex = 0;
+        private int _selectedIndex = -1;
 
         public int SelectedIndex
         {

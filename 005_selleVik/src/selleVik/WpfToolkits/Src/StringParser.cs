@@ -115,6 +115,12 @@ namespace selleVik.WpfToolkits.Src
     /// </summary>
     public struct StringTagPair
     {
+        public StringTagPair(string tag, string value)
+        {
+            Tag = tag;
+            Value = value;
+        }
+
         /// <summary>
         /// Gets or sets the tag of the tag-value pair.
         /// </summary>
