@@ -20,7 +20,48 @@ namespace selleVik.Uninstaller
             AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(DllLoadHelper.Got_CurrentDomain_AssemblyResolve);
         }
 
-        public static string UrlPrefix => "https://service.example";
+        public App()
+        {
+            this.DispatcherUnhandledException += App_DispatcherUnhandledException;
+            AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
+            TaskScheduler.UnobservedTaskException += TaskScheduler_UnobservedTaskException;
+        }
+
+        /// <summary>
+        /// Empty until <see cref="ResolveEnvironment"/> finds the install's server.
+        /// </summary>
+        public static string UrlPrefix { get; set; } = "";
+
+        public static bool HasResolvedEnvironment { get; private set; }
+
+        /// <summary>
+        /// Started with "upgrade" by the installer: the old version is removed without unbinding.
+        /// </summary>
+        public static bool IsUpgrade { get; private set; }
+
+        /// <summary>
+        /// An absolute http(s) address from install-info.json becomes <see cref="UrlPrefix"/>;
+        /// without one, an install with the bin\t test marker uses the test host. Otherwise the
+        /// environment stays unresolved: there is no fallback to production.
+        /// </summary>
+        public static bool ResolveEnvironment(string apiBaseUrl, string installedPath)
+        {
+            if (Uri.TryCreate(apiBaseUrl?.Trim(), UriKind.Absolute, out var uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
+            {
+                UrlPrefix = apiBaseUrl.Trim();
+                HasResolvedEnvironment = true;
+            }
+            else if (!string.IsNullOrWhiteSpace(installedPath) && File.Exists(Path.Combine(installedPath, "bin", "t")))
+            {
+                UrlPrefix = Messager.SettingHelper.TestPrefixUrl;
+                HasResolvedEnvironment = true;
+            }
+            else
+            {
+                HasResolvedEnvironment = false;
+            }
+            return HasResolvedEnvironment;
+        }
 
         private void TaskScheduler_UnobservedTaskException(object sender, UnobservedTaskExceptionEventArgs e)
         {
@@ -62,6 +103,7 @@ namespace selleVik.Uninstaller
                 {
                     Common.IsShowMessage = false;
                 }
+                IsUpgrade = args.Contains("upgrade");
             }
             catch (Exception ex)
             {

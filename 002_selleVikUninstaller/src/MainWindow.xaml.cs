@@ -1,9 +1,9 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using selleVik.Uninstaller.Extensions;
 using selleVik.Uninstaller.Helper;
 using selleVik.Uninstaller.Model;
 using selleVik.Uninstaller.windows;
+using selleVik.WpfToolkits.SimpleMVVM;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -199,6 +199,16 @@ namespace selleVik.Uninstaller
         // 打开卸载授权码窗口
         private async Task OpenUninstallCodeWindow()
         {
+            await Task.Run(() =>
+            {
+                this.Dispatcher.Invoke(async () =>
+                {
+                    AuthorizationCodeWindow codeWindow = new AuthorizationCodeWindow();
+                    codeWindow.Owner = Application.Current.MainWindow;
+                    codeWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+                    codeWindow.ShowDialog();
+                });
+            });
         }
 
         #endregion
@@ -236,16 +246,7 @@ namespace selleVik.Uninstaller
 
                 if(UninstallType == "1")
                 {
-                    await Task.Run(() =>
-                    {
-                        this.Dispatcher.Invoke(async () =>
-                        {
-                            AuthorizationCodeWindow codeWindow = new AuthorizationCodeWindow();
-                            codeWindow.Owner = Application.Current.MainWindow;
-                            codeWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-                            codeWindow.ShowDialog();
-                        });
-                    });
+                    await OpenUninstallCodeWindow();
                     // 校验授权码失败
                     if(Common.IfCanUninstall == false)
                     {
@@ -281,12 +282,14 @@ namespace selleVik.Uninstaller
                     MessageBox.Show("部分师大易教程序仍在运行，文件清理尚未完成。请关闭相关程序后重试。", "卸载提示", MessageBoxButton.OK, MessageBoxImage.Warning);
                     return;
                 }
+                await DeletePanelGroupFile();
 
                 ProcessText = "正在删除注册表";
                 await DeleteRegkey();
 
                 ProcessText = "正在删除快捷方式";
                 await DeleteShotcut();
+                await DeleteSetupFile();
 
                 if (!_cleanupStarted) StartUninstallCleanup(installedPath, !App.IsUpgrade);
 

@@ -20,6 +20,7 @@ namespace selleVik.Uninstaller.Messager
         const string AppId = "YOUR_APP_ID";
         const string AppKey = "YOUR_APP_KEY";
         const string PrefixUrl = "https://sellevik.example";
+        internal const string TestPrefixUrl = "https://sellevik-test.example";
 
         static SignHttpClient _signHttpClient = new SignHttpClient(AppId, AppKey, TimeSpan.FromSeconds(5));
         static bool _isFirstGetSetting = true;
@@ -30,7 +31,7 @@ namespace selleVik.Uninstaller.Messager
         public static string SettingPath { get => Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), "Application").CreateFolderIfNotExist(), "settting.json"); }
 
         //应用程序配置文件路径
-        public static string NewSettingPath { get => Path.Combine(ConfigHelper.RootFolder, "settingv1.json"); }
+        public static string NewSettingPath { get => ConfigHelper.RootFolder.PathCombine("settingv1.json"); }
 
         /// <summary>
         /// Serialises reads of the settings file through one async lock and runs them on the thread
@@ -275,7 +276,7 @@ namespace selleVik.Uninstaller.Messager
                     // The presence of a file named "t" under bin selects the test host when
                     // App.UrlPrefix is empty.
                     var isTestSetting = File.Exists(Path.Combine(Common.InstalledPath, "bin", "t"));
-                    prefixUrl = isTestSetting ? "https://sellevik-test.example" : PrefixUrl;
+                    prefixUrl = isTestSetting ? TestPrefixUrl : PrefixUrl;
                 }
 
                 // The trailing slash is trimmed so the combined path has no doubled separator.

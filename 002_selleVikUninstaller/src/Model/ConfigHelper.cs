@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 
 namespace selleVik.Uninstaller.Model

@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 namespace selleVik.Uninstaller.Model
 {
     [PropertyChanged.AddINotifyPropertyChangedInterfaceAttribute]
-    public class UninstallCodeModel: INotifyPropertyChanged
+    public class UninstallCodeModel
     {
         [Newtonsoft.Json.JsonProperty("schoolId")]
         public string SchoolId { get; set; }

@@ -13,7 +13,7 @@ namespace selleVik.Uninstaller.windows
     /// </summary>
     public partial class AuthorizationCodeWindow : WindowBase
     {
-        public string UninstallCode { get; }
+        public string UninstallCode { get; set; }
         public string InfoText { get; }
         
         public AuthorizationCodeWindow()

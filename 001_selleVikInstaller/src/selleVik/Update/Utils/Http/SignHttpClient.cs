@@ -1,4 +1,3 @@
-using selleVik.Installer;
 using System;
 using System.Net.Http;
 using System.Security.Cryptography;
