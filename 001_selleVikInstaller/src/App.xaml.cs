@@ -1,5 +1,5 @@
-using Microsoft.WindowsAPICodePack.Dialogs;
 using selleVik.Installer.Helper;
+using selleVik.Uninstaller.Helper;
 using selleVik.Installer.Model;
 using selleVik.Update.Utils.Http;
 using selleVik.WpfToolkits;
@@ -30,6 +30,9 @@ namespace selleVik.Installer
         /// </summary>
         public App()
         {
+            DispatcherUnhandledException += App_DispatcherUnhandledException;
+            AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
+            TaskScheduler.UnobservedTaskException += TaskScheduler_UnobservedTaskException;
         }
         void TaskScheduler_UnobservedTaskException(object sender, UnobservedTaskExceptionEventArgs e)
         {

@@ -71,7 +71,7 @@ namespace selleVik.Installer
         /// <summary>
         /// 配置功能面板的文件
         /// </summary>
-        public static string PanelGroupFile;
+        public static string PanelGroupFile = "PanelGroup.json";
 
         /// <summary>
         /// 支持的应用程序介绍信息文件
@@ -93,12 +93,18 @@ namespace selleVik.Installer
         /// <summary>
         /// 学生版卸载的服务列表
         /// </summary>
-        public static List<WinService> ServicesList;
+        public static List<WinService> ServicesList = new List<WinService>
+        {
+            new WinService { Name = "selleVik BehaviorLoggingService", FileFullName = @"Service\selleVik.BehaviorLoggingService.exe" },
+            new WinService { Name = "selleVik DownloadPatchService", FileFullName = @"Service\selleVik.DownloadPatchService.exe" },
+            new WinService { Name = "selleVik LogAndMsgService", FileFullName = @"Service\selleVik.LogAndMsgService.exe" },
+            new WinService { Name = "selleVik MonitoringService", FileFullName = @"Service\selleVik.MonitoringService.exe" },
+        };
 
         /// <summary>
         /// 过滤360绑架劫持 Explorer.exe
         /// </summary>
-        public static string[] SpecifySecuritySoftware;
+        public static string[] SpecifySecuritySoftware = { "金山毒霸", "360 杀毒", "360 安全卫士" };
 
         /// <summary>
         /// 写入防火墙的命令
@@ -108,18 +114,18 @@ namespace selleVik.Installer
         /// <summary>
         /// 默认组播地址
         /// </summary>
-        public static string DefaultMuticastChannel;
+        public static string DefaultMuticastChannel = "224.138.1.106";
 
         /// <summary>
         /// 配置的组播地址
         /// </summary>
-        public static string MuticastChannel;
+        public static string MuticastChannel = DefaultMuticastChannel;
         #endregion
 
         /// <summary>
         /// 过滤应用程序列表
         /// </summary>
-        public static List<string> IgnoreAppList { get; set; }
+        public static List<string> IgnoreAppList { get; set; } = new List<string>();
 
         /// <summary>
         /// 过滤显示应用程序图片以雷公软件
@@ -129,12 +135,18 @@ namespace selleVik.Installer
         /// <summary>
         /// 默认支持的应用程序名称
         /// </summary>
-        public static List<string> DefaultAppList { get; set; }
+        public static List<string> DefaultAppList { get; set; } = new List<string> { "师大易教", "课件播放" };
 
         /// <summary>
         /// 已勾选的功能面板组
         /// </summary>
-        public static ObservableCollection<FunctionPanelGroupsModel> SelectedPanelGroupsList { get; set; }
+        public static ObservableCollection<FunctionPanelGroupsModel> SelectedPanelGroupsList
+        {
+            // Made on first use, so Common itself loads without the WPF types the apps carry.
+            get => _selectedPanelGroupsList ?? (_selectedPanelGroupsList = new ObservableCollection<FunctionPanelGroupsModel>());
+            set => _selectedPanelGroupsList = value;
+        }
+        private static ObservableCollection<FunctionPanelGroupsModel> _selectedPanelGroupsList;
 
         /// <summary>
         /// 学校ID
@@ -154,7 +166,7 @@ namespace selleVik.Installer
         /// <summary>
         /// 安装包的临时文件夹，用于存放从在线安装器里下载的安装器
         /// </summary>
-        public static string InstallerTempPath { get; set; }
+        public static string InstallerTempPath { get; set; } = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "selleVik.Installer").CreateFolderIfNotExist();
 
         /// <summary>
         /// 安装包文件路径
@@ -169,7 +181,7 @@ namespace selleVik.Installer
         /// <summary>
         /// 更新工具包文件夹
         /// </summary>
-        public static string UpdaterFolder { get; set; }
+        public static string UpdaterFolder { get; set; } = "Updater";
 
         /// <summary>
         /// 卸载包文件路径

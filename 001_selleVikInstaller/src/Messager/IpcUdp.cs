@@ -22,6 +22,11 @@ namespace selleVik.Installer.Messager
         const int MaxMessageSize = 1024 * 1024;//单次发送最大1M
 
         /// <summary>
+        /// Where FireEvent sends: the broadcast address unless set otherwise.
+        /// </summary>
+        public static IPAddress TargetAddress { get; set; } = IPAddress.Broadcast;
+
+        /// <summary>
         /// 命令->委托
         /// </summary>
         private static ConcurrentDictionary<string, List<(WeakReference, MethodInfo)>> _observerDic = new ConcurrentDictionary<string, List<(WeakReference, MethodInfo)>>();
@@ -153,7 +158,7 @@ namespace selleVik.Installer.Messager
             try
             {
                 var encryptBytes = bytes.ToAESEncryptBytes(_AesKey);
-                _udpClient.Send(encryptBytes, encryptBytes.Length, new IPEndPoint(IPAddress.Broadcast, Port));
+                _udpClient.Send(encryptBytes, encryptBytes.Length, new IPEndPoint(TargetAddress, Port));
                 return true;
             }
             catch (Exception ex)

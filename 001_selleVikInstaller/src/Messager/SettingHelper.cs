@@ -8,8 +8,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using selleVik.Installer.Helper;
 using selleVik.Installer.Model;
-using selleVik.Installer.Model.Network;
-using selleVik.MessageBoxEx;
 using selleVik.Update.Utils.Http;
 
 namespace selleVik.Installer.Messager

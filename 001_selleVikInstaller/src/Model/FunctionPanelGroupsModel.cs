@@ -6,8 +6,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows.Media.Imaging;
 using Newtonsoft.Json;
-using replaceSelleVikPanel.Annotations;
-using selleVik.Installer.Resources;
 
 namespace selleVik.Installer.Model
 {
@@ -533,6 +531,7 @@ namespace selleVik.Installer.Model
         /// <summary>
         /// 图标
         /// </summary>
+        [JsonIgnore]
         public BitmapImage Icon
         {
             get { return _icon; }
@@ -671,83 +670,5 @@ namespace selleVik.Installer.Model
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
-    }
-
-    /// <summary>
-    /// Json序列化模型
-    /// </summary>
-    public class PanelGroupJsonModel
-    {
-        /// <summary>
-        /// This is the root shape of the catalogue JSON, for both the local shared file and the
-        /// embedded resource.
-        /// </summary>
-        public string CloudId { get; set; }
-        public List<FunctionPanelGroupsModel> FunctionPanelGroupList { get; set; }
-    }
-
-    /// <summary>
-    /// 楼栋模型
-    /// </summary>
-    public class AreaModel
-    {
-        public string Id { get; set; }
-        public string Name { get; set; }
-        public string PName { get; set; }
-        /// <summary>
-        /// The same type is used for the root of area.json and for each building. The root's
-        /// AreaList holds the buildings, and entries may carry nested lists of their own.
-        /// </summary>
-        public List<AreaModel> AreaList { get; set; }
-
-        /// <summary>
-        /// Newtonsoft.Json uses this public parameterless constructor when deserializing and then
-        /// fills the properties.
-        /// </summary>
-        public AreaModel()
-        {
-        }
-
-        public AreaModel(string id, string name, string pName)
-        {
-            Id = id;
-            Name = name;
-            PName = pName;
-        }
-        /// <summary>
-        /// 从Json中获取所有楼栋
-        /// </summary>
-        /// <returns></returns>
-        public static List<AreaModel> GetAreaList()
-        {
-            try
-            {
-                // The same resource naming rule as GetPanelGroups applies: area.json must stay
-                // embedded in the Resources folder.
-                using (var stream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(
-                    "selleVik.Installer.Resources.area.json"))
-                {
-                    if (stream != null)
-                    {
-                        using (var reader = new StreamReader(stream))
-                        {
-                            var streamText = reader.ReadToEnd(); //读取stream转换为string类型的JSON文档
-                            var tt = JsonConvert.DeserializeObject<AreaModel>(streamText);
-                            // Only the root's AreaList is returned. A missing list throws here and
-                            // ends in the catch, which returns null.
-                            return tt.AreaList.ToList();
-                        }
-                    }
-
-                    return null;
-                }
-            }
-            catch (Exception ex)
-            {
-                Log.Error("获取json数据错误：" + ex);
-                return null;
-            }
-        }
-
     }
 }

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using selleVik.Installer.Interface;
 using System;
 using System.Collections.Generic;
 

@@ -1,5 +1,4 @@
 using System.Runtime.CompilerServices;
-using replaceSelleVikPanel.Annotations;
 using Newtonsoft.Json;
 using System;
 using System.ComponentModel;

@@ -19,7 +19,7 @@ namespace selleVik.Installer.SettingWindows
         public string MuticastChannel
         {
             get => muticastChannel;
-            private set => muticastChannel = value;
+            set => muticastChannel = value;
         }
 
         public ChannelWindow()
@@ -28,8 +28,8 @@ namespace selleVik.Installer.SettingWindows
         }
 
         /// <summary>
-        /// Each read builds a new command. Confirming stores the value read on load into the shared
-        /// settings, then closes.
+        /// Each read builds a new command. Confirming stores the channel shown in the window (read
+        /// on load, then edited) into the shared settings, then closes.
         /// </summary>
         public ICommand CompleteCommand => new RelayCommand(async () =>
         {

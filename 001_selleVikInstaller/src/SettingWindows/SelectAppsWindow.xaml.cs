@@ -22,9 +22,9 @@ namespace selleVik.Installer.SettingWindows
     {
         /// <summary>
         /// Install root used for both the installer path and the updater path when the window
-        /// loads; it is fixed and never changes at run time.
+        /// loads; the wizard sets it to the folder it chose.
         /// </summary>
-        public string SelectedFolder { get; } = @"C:\Program Files (x86)\selleVik";
+        public string SelectedFolder { get; set; } = @"C:\Program Files (x86)\selleVik";
         public ObservableCollection<FunctionPanelGroupsModel> AppList { get; private set; }
         public List<FunctionPanelGroupsModel> AppJsonList { get; private set; }
 
@@ -131,8 +131,8 @@ namespace selleVik.Installer.SettingWindows
             {
                 Log.Error("InitApps->初始化json数据失败:" + ex.ToString());
             }
-            // AppList is assigned after InitializeComponent, and nothing raises a change notice
-            // for it; the binding shows it only if it reads AppList again later.
+            // AppList is assigned after InitializeComponent; its woven setter raises the change
+            // notice the binding needs.
             AppList = new ObservableCollection<FunctionPanelGroupsModel>(AppJsonList);
         }
 

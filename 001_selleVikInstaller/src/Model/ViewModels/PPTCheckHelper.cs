@@ -3,8 +3,6 @@ using System.Diagnostics;
 using Microsoft.Win32;
 using System.IO;
 using System.Linq;
-using selleVik.Installer.Model.Services;
-using selleVik.Installer.Utils;
 
 namespace selleVik.Installer.Model.ViewModels
 {

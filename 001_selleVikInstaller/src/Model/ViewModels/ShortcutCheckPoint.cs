@@ -82,7 +82,7 @@ namespace selleVik.Installer.Model.ViewModels
 
                 Task.Run(async () => {
                     var setting = await Messager.SettingHelper.GetSettingAsync();
-                    if (setting?.UserType == UserType.Teacher && setting?.ComputerType == ComputerType.Teaching && (setting?.DeviceRole == "1" || setting?.DeviceRole == "2"))
+                    if (setting?.UserType == UserType.学校用户 && setting?.ComputerType == ComputerType.公共电脑 && (setting?.DeviceRole == "1" || setting?.DeviceRole == "2"))
                     {
                         CreateHelpShortcut(AppsInkFolder);
                     }
