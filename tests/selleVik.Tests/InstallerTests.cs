@@ -19,13 +19,6 @@ namespace selleVik.Tests
 {
     public class InstallerTests
     {
-        private static string NewFolder()
-        {
-            var folder = Path.Combine(Path.GetTempPath(), "selleVik.Tests", Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            return folder;
-        }
-
         [Fact]
         public void IpcFramingIsBigEndianAndRoundTrips()
         {
@@ -63,14 +56,14 @@ namespace selleVik.Tests
             Assert.True(IpcUdp.FireEvent("SettingChanged.Test", Encoding.UTF8.GetBytes("hello")));
 
             Assert.Same(received.Task, await Task.WhenAny(received.Task, Task.Delay(5000)));
-            Assert.Equal("hello", Encoding.UTF8.GetString(received.Task.Result));
+            Assert.Equal("hello", Encoding.UTF8.GetString(await received.Task));
             GC.KeepAlive(handler);
         }
 
         [Fact]
         public void LogWritesAndRollsOverPastItsLength()
         {
-            var folder = NewFolder();
+            var folder = TempFolder.New();
             InstallerLog.Open(folder, 3, 64);
             try
             {
@@ -90,9 +83,7 @@ namespace selleVik.Tests
         [Fact]
         public void IniDefaultsAreReadAndOtherKeysGoToDeviceLocation()
         {
-            var previous = Environment.CurrentDirectory;
-            Environment.CurrentDirectory = NewFolder();
-            try
+            TempFolder.RunInNew(() =>
             {
                 Assert.Null(new ConfigModel().GetDefaultSetting());
                 File.WriteAllLines(ConfigModel.ConfigFilePath, new[] { "SchoolName=实验小学", "CatalogTypeName = 小学", "Room=a=b", "ignored line" });
@@ -100,11 +91,7 @@ namespace selleVik.Tests
                 Assert.Equal("实验小学", config.SchoolName);
                 Assert.Equal("小学", config.CatalogTypeName);
                 Assert.Equal("a=b", config.DeviceLocation);
-            }
-            finally
-            {
-                Environment.CurrentDirectory = previous;
-            }
+            });
         }
 
         [Fact]
