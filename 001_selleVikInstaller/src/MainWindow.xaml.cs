@@ -1,6 +1,5 @@
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using selleVik.Installer.Controls;
 using selleVik.Installer.Extensions;
 using selleVik.Installer.Helper;
 using selleVik.Installer.Messager;
@@ -46,8 +45,6 @@ namespace selleVik.Installer
         private const string ProductName = "师大易教";
         private const string UninstallerFile = "selleVik.Uninstaller.exe";
 
-        private readonly bool _isInstalled;
-
         #region 绑定数据
         public WindowsType Step { get; set; } = WindowsType.Welcome;
         public int StepIndex => (int)Step;
@@ -90,7 +87,6 @@ namespace selleVik.Installer
 
         public MainWindow(bool isSilent, bool isInstalled)
         {
-            _isInstalled = isInstalled;
             InitializeComponent();
             Title = ProductName + (isInstalled ? " 修复" : " 安装");
             Closing += MainWindow_Closing;

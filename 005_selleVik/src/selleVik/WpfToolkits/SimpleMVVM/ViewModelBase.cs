@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.ComponentModel;
 
 namespace selleVik.WpfToolkits.SimpleMVVM
@@ -10,11 +11,15 @@ namespace selleVik.WpfToolkits.SimpleMVVM
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
+        /// <summary>
+        /// Stores the value and raises PropertyChanged; returns whether the value differed.
+        /// </summary>
         protected bool Set<T>(string propertyName, ref T field, T newValue, bool broadcast = false)
         {
+            var changed = !EqualityComparer<T>.Default.Equals(field, newValue);
             field = newValue;
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-            return true;
+            return changed;
         }
 
         protected void RaisePropertyChanged<T>(string propertyName, T oldValue, T newValue, bool broadcast = false)
