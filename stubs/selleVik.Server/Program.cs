@@ -92,31 +92,33 @@ namespace selleVik.Server
         {
             var request = context.Request;
             var response = context.Response;
-            string done;
+            string done = null;
             try
             {
                 string body;
                 using (var reader = new StreamReader(request.InputStream, Encoding.UTF8))
                     body = reader.ReadToEnd();
                 var query = HttpUtility.ParseQueryString(request.Url.Query);
-                JObject answer;
+                JObject answer = null;
                 switch (request.HttpMethod + " " + request.Url.AbsolutePath)
                 {
                     case "GET " + PackagePath: done = SendPackage(request, response); break;
                     case "GET /status": done = SendStatus(query, response); break;
-                    case "GET /update/Manage/GetLatestVersion": answer = GetLatestVersion(); done = Send(response, answer); break;
-                    case "GET /cmp/Setting/GetVersionById": answer = GetSettingVersion(query["id"]); done = Send(response, answer); break;
-                    case "GET /cmp/Setting/Get": answer = GetSetting(query["id"]); done = Send(response, answer); break;
-                    case "POST /cmp/Setting/Save": answer = SaveSetting(JObject.Parse(body)); done = Send(response, answer); break;
-                    case "POST /cmp/TerminalPackage/Public/BindDevice": answer = BindDevice(JObject.Parse(body)); done = Send(response, answer); break;
-                    case "POST /cmp/TerminalPackage/Public/ReportInstallResult": answer = ReportInstall(JObject.Parse(body)); done = Send(response, answer); break;
-                    case "GET /cmp/UninstallPermission/GetBySchoolName": answer = GetUninstallPolicy(query["schoolName"]); done = Send(response, answer); break;
-                    case "POST /cmp/TerminalPackage/Public/ReportUninstallResult": answer = ReportUninstall(JObject.Parse(body)); done = Send(response, answer); break;
+                    case "GET /update/Manage/GetLatestVersion": answer = GetLatestVersion(); break;
+                    case "GET /cmp/Setting/GetVersionById": answer = GetSettingVersion(query["id"]); break;
+                    case "GET /cmp/Setting/Get": answer = GetSetting(query["id"]); break;
+                    case "POST /cmp/Setting/Save": answer = SaveSetting(JObject.Parse(body)); break;
+                    case "POST /cmp/TerminalPackage/Public/BindDevice": answer = BindDevice(JObject.Parse(body)); break;
+                    case "POST /cmp/TerminalPackage/Public/ReportInstallResult": answer = ReportInstall(JObject.Parse(body)); break;
+                    case "GET /cmp/UninstallPermission/GetBySchoolName": answer = GetUninstallPolicy(query["schoolName"]); break;
+                    case "POST /cmp/TerminalPackage/Public/ReportUninstallResult": answer = ReportUninstall(JObject.Parse(body)); break;
                     default:
                         response.StatusCode = 404;
-                        done = Send(response, Answer("404", "unknown request"));
+                        answer = Answer("404", "unknown request");
                         break;
                 }
+                if (answer != null)
+                    done = Send(response, answer);
             }
             catch (Exception ex) when (ex is JsonException || ex is InvalidCastException || ex is FormatException)
             {
@@ -143,11 +145,16 @@ namespace selleVik.Server
 
         private static string Send(HttpListenerResponse response, JObject answer)
         {
-            var bytes = new UTF8Encoding(false).GetBytes(answer.ToString(Formatting.None));
-            response.ContentType = "application/json; charset=utf-8";
+            Write(response, "application/json; charset=utf-8", answer.ToString(Formatting.None));
+            return $"{response.StatusCode} result {answer.Value<string>("result")}: {answer.Value<string>("info")}";
+        }
+
+        private static void Write(HttpListenerResponse response, string contentType, string text)
+        {
+            var bytes = new UTF8Encoding(false).GetBytes(text);
+            response.ContentType = contentType;
             response.ContentLength64 = bytes.Length;
             response.OutputStream.Write(bytes, 0, bytes.Length);
-            return $"{response.StatusCode} result {answer.Value<string>("result")}: {answer.Value<string>("info")}";
         }
 
         private static JObject GetLatestVersion()
@@ -204,30 +211,33 @@ namespace selleVik.Server
         private static JObject SaveSetting(JObject setting)
         {
             var id = setting.Value<string>("Id");
+            var version = setting.Value<long?>("Version") ?? 0;
             if (string.IsNullOrWhiteSpace(id))
                 return Answer("1", "settings without an Id are not saved");
             Settings[id] = setting;
-            return Answer("0", $"settings {id} saved at version {setting.Value<long?>("Version") ?? 0}");
+            return Answer("0", $"settings {id} saved at version {version}");
         }
 
         private static JObject BindDevice(JObject bind)
         {
             var snapshotId = bind.Value<string>("snapshotId");
             var deviceId = bind.Value<string>("deviceId");
+            var deviceName = bind.Value<string>("deviceName");
             if (string.IsNullOrWhiteSpace(snapshotId) || string.IsNullOrWhiteSpace(deviceId))
                 return Answer("1", "snapshotId and deviceId are required");
             BoundDevices[deviceId] = bind;
-            return Answer("0", $"device {deviceId} ({bind.Value<string>("deviceName")}) bound to snapshot {snapshotId}");
+            return Answer("0", $"device {deviceId} ({deviceName}) bound to snapshot {snapshotId}");
         }
 
         private static JObject ReportInstall(JObject report)
         {
             var deviceId = report.Value<string>("deviceId");
+            var exitCode = report.Value<int?>("exitCode");
             if (string.IsNullOrWhiteSpace(deviceId))
                 return Answer("1", "deviceId is required");
             report["report"] = "install";
             Reports.Add(report);
-            return Answer("0", $"install on {deviceId} ({report.Value<string>("machineName")}) ended with exit code {report.Value<int?>("exitCode")}");
+            return Answer("0", $"install on {deviceId} ({report.Value<string>("machineName")}) ended with exit code {exitCode}");
         }
 
         /// <summary>
@@ -276,10 +286,7 @@ namespace selleVik.Server
             page.AppendLine($"Reports received: {Reports.Count}");
             foreach (var report in Reports)
                 page.AppendLine("  " + report.ToString(Formatting.None));
-            var bytes = new UTF8Encoding(false).GetBytes(page.ToString());
-            response.ContentType = "text/plain; charset=utf-8";
-            response.ContentLength64 = bytes.Length;
-            response.OutputStream.Write(bytes, 0, bytes.Length);
+            Write(response, "text/plain; charset=utf-8", page.ToString());
             return $"200 status page ({BoundDevices.Count} bound, {Reports.Count} reports)";
         }
     }
