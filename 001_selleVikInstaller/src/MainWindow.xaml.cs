@@ -407,8 +407,7 @@ namespace selleVik.Installer
         }
 
         /// <summary>
-        /// Downloads the package, resuming a partial file, until its MD5 matches. A fresh client
-        /// each time: SliceDownloadAsync sets Timeout, which a used client refuses.
+        /// Downloads the package, resuming a partial file, until its MD5 matches.
         /// </summary>
         private async Task<bool> DownloadPackageAsync(VersionInfo version, string package)
         {

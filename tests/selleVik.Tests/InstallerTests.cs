@@ -10,6 +10,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using Xunit;
@@ -48,7 +49,6 @@ namespace selleVik.Tests
         [Fact]
         public async Task IpcUdpDeliversAnEventSentToLoopback()
         {
-            IpcUdp.TargetAddress = IPAddress.Loopback;
             var received = new TaskCompletionSource<byte[]>();
             Action<byte[]> handler = bytes => received.TrySetResult(bytes);
             IpcUdp.On("SettingChanged.Test", handler);
@@ -159,10 +159,28 @@ namespace selleVik.Tests
             other.timestamp = "t2";
             other.platform = "q";
             Assert.Equal(Make(), other);
+            Assert.Single(new System.Collections.Generic.HashSet<OwnInfo> { Make(), other });
 
             other.room = "303";
             Assert.NotEqual(Make(), other);
             Assert.False(Make().Equals("not an OwnInfo"));
+        }
+
+        [Fact]
+        public async Task SliceDownloadReusesItsClientForTheNextSlice()
+        {
+            using (var client = new HttpClient())
+            {
+                foreach (var body in new[] { "first", "second" })
+                {
+                    using (var server = new LoopbackServer(body))
+                    using (var file = new MemoryStream())
+                    {
+                        await client.SliceDownloadAsync(server.Url + "package/selleVik.zip", 0, 0, file, null);
+                        Assert.Equal(body, Encoding.UTF8.GetString(file.ToArray()));
+                    }
+                }
+            }
         }
 
         private static string Base64(string json) => Convert.ToBase64String(Encoding.UTF8.GetBytes(json));

@@ -22,11 +22,6 @@ namespace selleVik.Installer.Messager
         const int MaxMessageSize = 1024 * 1024;//单次发送最大1M
 
         /// <summary>
-        /// Where FireEvent sends: the broadcast address unless set otherwise.
-        /// </summary>
-        public static IPAddress TargetAddress { get; set; } = IPAddress.Broadcast;
-
-        /// <summary>
         /// 命令->委托
         /// </summary>
         private static ConcurrentDictionary<string, List<(WeakReference, MethodInfo)>> _observerDic = new ConcurrentDictionary<string, List<(WeakReference, MethodInfo)>>();
@@ -158,7 +153,7 @@ namespace selleVik.Installer.Messager
             try
             {
                 var encryptBytes = bytes.ToAESEncryptBytes(_AesKey);
-                _udpClient.Send(encryptBytes, encryptBytes.Length, new IPEndPoint(TargetAddress, Port));
+                _udpClient.Send(encryptBytes, encryptBytes.Length, new IPEndPoint(IPAddress.Loopback, Port));
                 return true;
             }
             catch (Exception ex)
@@ -189,7 +184,8 @@ namespace selleVik.Installer.Messager
             }
             else
             {
-                _observerDic.TryAdd(command, new List<(WeakReference, MethodInfo)>() { (new WeakReference(action.Target), action.Method) });
+                if (!_observerDic.TryAdd(command, new List<(WeakReference, MethodInfo)>() { (new WeakReference(action.Target), action.Method) }))
+                    On(command, action);//并发时已被其他线程添加，加入已有列表
             }
         }
 
@@ -201,10 +197,13 @@ namespace selleVik.Installer.Messager
         {
             var obDic = _observerDic;
             if (!obDic.ContainsKey(command)) return;
-            var count = obDic[command].RemoveAll(sub => !sub.Item1.IsAlive || sub.Item1.Target == subscriber);
-            if (!obDic[command].Any())//如果没有订阅对象，删除
+            lock (obDic[command])
             {
-                obDic.TryRemove(command, out _);
+                var count = obDic[command].RemoveAll(sub => !sub.Item1.IsAlive || sub.Item1.Target == subscriber);
+                if (!obDic[command].Any())//如果没有订阅对象，删除
+                {
+                    obDic.TryRemove(command, out _);
+                }
             }
         }
     }

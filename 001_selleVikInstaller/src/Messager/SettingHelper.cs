@@ -168,6 +168,8 @@ namespace selleVik.Installer.Messager
                             // because the legacy file carries no such ID.
                             setting.Id = hardwareId;
                             setting.HardwareRaw = hardwareRaw;
+                            // Written locally first, so the migration survives an unreachable remote.
+                            await SaveToLocalAsync(setting);
                             _ = Task.Run(() => SaveToRemoteAsync(setting));
                         }
                     }
@@ -545,7 +547,15 @@ namespace selleVik.Installer.Messager
                     // The version is bumped here, and SaveToLocalAndRemote raises it further if
                     // the remote version is still not lower.
                     setting.Version++;
-                    await SaveToLocalAndRemote(setting);
+                    try
+                    {
+                        await SaveToLocalAndRemote(setting);
+                    }
+                    catch (Exception ex)
+                    {
+                        // async void: an exception left here would end the process.
+                        Log.Error("SetValue 保存配置发生异常：" + ex.Message);
+                    }
                 }
             }
         }

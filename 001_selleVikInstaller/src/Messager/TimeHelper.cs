@@ -71,10 +71,10 @@ namespace selleVik.Installer.Messager
 
         private static async Task<DateTime> _GetNetworkTimeAsync(string url, System.Threading.CancellationToken token = default)
         {
-            var httpClient = new HttpClient() { Timeout = TimeSpan.FromSeconds(5) };
-            var request = new HttpRequestMessage(HttpMethod.Head, url);
-            var response = await httpClient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, token);//ResponseHeadersRead 快 0.1s
-            return response.Headers.Date.Value.LocalDateTime;
+            using (var httpClient = new HttpClient() { Timeout = TimeSpan.FromSeconds(5) })
+            using (var request = new HttpRequestMessage(HttpMethod.Head, url))
+            using (var response = await httpClient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, token))//ResponseHeadersRead 快 0.1s
+                return response.Headers.Date.Value.LocalDateTime;
         }
 
     }

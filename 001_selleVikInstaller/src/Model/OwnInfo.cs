@@ -65,9 +65,8 @@ namespace selleVik.Installer.Model
         }
 
         /// <summary>
-        /// The hash uses platform, which Equals does not compare, and it leaves out place and the
-        /// device fields, which Equals does compare. Two equal objects can therefore differ in hash
-        /// only through platform.
+        /// The hash uses only fields that Equals compares, so equal objects share a hash; it leaves
+        /// out mname, machinename and the device fields.
         /// </summary>
         public override int GetHashCode()
         {
@@ -76,7 +75,7 @@ namespace selleVik.Installer.Model
             // int arithmetic, so overflow wraps around instead of throwing. A null string hashes
             // to 0.
             hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(this.mid);
-            hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(this.platform);
+            hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(this.place);
             hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(this.version);
             hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(this.officialschoolname);
             hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(this.shortschoolname);

@@ -86,7 +86,7 @@ namespace selleVik.Installer.Model.ViewModels
                     {
                         CreateHelpShortcut(AppsInkFolder);
                     }
-                });
+                }).ContinueWith(t => Log.Error("创建求助快捷方式错误：" + t.Exception), TaskContinuationOptions.OnlyOnFaulted);
             }
             catch (Exception ex)
             {

@@ -51,7 +51,7 @@ namespace System.Net.Http
             var requestContent = await requestMessage.Content.ReadContentStringAsync();
             try
             {
-                response = (await httpClient.SendAsync(requestMessage, HttpCompletionOption.ResponseHeadersRead, token)).EnsureSuccessStatusCode();
+                response = await httpClient.SendAsync(requestMessage, HttpCompletionOption.ResponseHeadersRead, token);
 
                 if (typeof(T) == typeof(string))
                 {
@@ -61,6 +61,8 @@ namespace System.Net.Http
                 {
                     result = (T)(object)await response?.Content.ReadAsByteArrayAsync();
                 }
+                // Checked after the body is read, so a failure logs what the server answered.
+                response.EnsureSuccessStatusCode();
                 return result;
             }
             catch (TaskCanceledException)
@@ -123,7 +125,8 @@ namespace System.Net.Http
             , Action<long, long> action
             , CancellationToken cancellationToken = default(CancellationToken))
         {
-            client.Timeout = System.Threading.Timeout.InfiniteTimeSpan;
+            // A client that has sent a request refuses a new Timeout, so it is set only once.
+            if (client.Timeout != System.Threading.Timeout.InfiniteTimeSpan) client.Timeout = System.Threading.Timeout.InfiniteTimeSpan;
             using (var request = new HttpRequestMessage(HttpMethod.Get, requestUrl))
             {
                 if (from > 0) request.Headers.Range = new System.Net.Http.Headers.RangeHeaderValue(from, null);
@@ -161,7 +164,8 @@ namespace System.Net.Http
         CancellationToken cancellationToken = default(CancellationToken))
         {
             // Get the http headers first to examine the content length
-            client.Timeout = System.Threading.Timeout.InfiniteTimeSpan;
+            // A client that has sent a request refuses a new Timeout, so it is set only once.
+            if (client.Timeout != System.Threading.Timeout.InfiniteTimeSpan) client.Timeout = System.Threading.Timeout.InfiniteTimeSpan;
             using (var response = await client.GetAsync(requestUrl, HttpCompletionOption.ResponseHeadersRead, cancellationToken))
             {
                 response.EnsureSuccessStatusCode();

@@ -119,9 +119,9 @@ namespace selleVik.Update.Utils.Http
 
         private async Task<DateTime> GetNetworkTimeAsync(string url, CancellationToken token)
         {
-            var request = new HttpRequestMessage(HttpMethod.Head, url);
-            var response = await _httpClient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, token);
-            return (response.Headers.Date?.UtcDateTime).Value;
+            using (var request = new HttpRequestMessage(HttpMethod.Head, url))
+            using (var response = await _httpClient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, token))
+                return (response.Headers.Date?.UtcDateTime).Value;
         }
     }
 }
