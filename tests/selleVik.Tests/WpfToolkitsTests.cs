@@ -1,3 +1,4 @@
+using selleVik.WpfToolkits;
 using selleVik.WpfToolkits.SimpleMVVM;
 using selleVik.WpfToolkits.Src;
 using System.Collections.Generic;
@@ -59,6 +60,24 @@ namespace selleVik.Tests
             Assert.Equal("Error: System.IO.IOException ${other} $ ${open", Parse("Error: ${exception} ${other} ${$} ${open", tag));
             Assert.Equal("plain", Parse("plain", tag));
             Assert.Null(Parse(null, tag));
+        }
+
+        [Fact]
+        public void ValuesOfAnotherTypeConvertTheSameUnderAnyCulture()
+        {
+            var previous = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(1.5, Common.ToTypeValue<double>(1.5m));
+                Assert.Equal(2.25m, Common.ToTypeValue<decimal>(2.25f, 0m));
+                Assert.Equal(0.5, Common.ToNullableValue<double>(0.5m));
+                Assert.Equal(0, Common.ToTypeValue("x", 0));
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = previous;
+            }
         }
 
         [Fact]

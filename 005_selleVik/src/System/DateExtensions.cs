@@ -28,8 +28,8 @@ namespace System
         public static DateTime ToDateTime(this long unixTimestamp)
         {
             DateTime start = new DateTime(1970, 1, 1);
-            start = start.ToLocalTime();
-            return start.AddMilliseconds(unixTimestamp);
+            start = start.AddMilliseconds(unixTimestamp);
+            return start.ToLocalTime();
         }
     }
 }

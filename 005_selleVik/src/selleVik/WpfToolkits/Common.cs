@@ -2,6 +2,7 @@ namespace selleVik.WpfToolkits
 {
 using System;
 using System.ComponentModel;
+using System.Globalization;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Automation;
@@ -260,7 +261,7 @@ public static class Common
                 // Values of any other type go through their invariant string form. For example,
                 // the long 5 becomes "5", which converts to the int 5. Conversion failures
                 // propagate to the caller.
-                return (T)tc.ConvertFromInvariantString(tmp.ToString());
+                return (T)tc.ConvertFromInvariantString(Convert.ToString(tmp, CultureInfo.InvariantCulture));
             }
         }
         else
@@ -309,7 +310,7 @@ public static class Common
                 {
                     object tmp = obj;
                     TypeConverter tc = TypeDescriptor.GetConverter(typeof(T));
-                    return (T)tc.ConvertFromInvariantString(tmp.ToString());
+                    return (T)tc.ConvertFromInvariantString(Convert.ToString(tmp, CultureInfo.InvariantCulture));
                 }
             }
             else
@@ -339,7 +340,7 @@ public static class Common
                 {
                     object tmp = obj;
                     TypeConverter tc = TypeDescriptor.GetConverter(typeof(T));
-                    return new T?((T)tc.ConvertFromInvariantString(tmp.ToString()));
+                    return new T?((T)tc.ConvertFromInvariantString(Convert.ToString(tmp, CultureInfo.InvariantCulture)));
                 }
             }
             else

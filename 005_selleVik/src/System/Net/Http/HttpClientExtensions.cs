@@ -35,7 +35,7 @@ namespace System.Net.Http
             string requestContent = await requestMessage.Content.ReadContentStringAsync();
             try
             {
-                response = (await httpClient.SendAsync(requestMessage, HttpCompletionOption.ResponseHeadersRead, token)).EnsureSuccessStatusCode();
+                response = await httpClient.SendAsync(requestMessage, HttpCompletionOption.ResponseHeadersRead, token);
 
                 if (typeof(T) == typeof(string))
                 {
@@ -45,6 +45,8 @@ namespace System.Net.Http
                 {
                     result = (T)(object)await response?.Content.ReadAsByteArrayAsync();
                 }
+                // Checked after the body is read, so a failure logs what the server answered.
+                response.EnsureSuccessStatusCode();
             }
             catch (TaskCanceledException)
             {
@@ -103,7 +105,8 @@ namespace System.Net.Http
         /// </summary>
         public static async Task SliceDownloadAsync(this HttpClient client, string requestUrl, long from, long to, Stream destination, Action<long,long> action, CancellationToken cancellationToken = default)
         {
-            client.Timeout = Threading.Timeout.InfiniteTimeSpan;
+            // A client that has sent a request refuses a new Timeout, so it is set only once.
+            if (client.Timeout != Threading.Timeout.InfiniteTimeSpan) client.Timeout = Threading.Timeout.InfiniteTimeSpan;
 
             var requestMessage = new HttpRequestMessage(HttpMethod.Get, requestUrl);
             if (from >= 0)
@@ -112,6 +115,7 @@ namespace System.Net.Http
             }
 
             using var response = await client.SendAsync(requestMessage, HttpCompletionOption.ResponseHeadersRead, cancellationToken);
+            response.EnsureSuccessStatusCode();
             var contentLength = response.Content.Headers.ContentLength;
             using var download = await response.Content.ReadAsStreamAsync();
 
@@ -138,9 +142,10 @@ namespace System.Net.Http
         public static async Task DownloadDataAsync(this HttpClient client, string requestUrl, Stream destination, IProgress<float> progress = null, CancellationToken cancellationToken = default)
         {
             // 超时时间拉满
-            client.Timeout = Threading.Timeout.InfiniteTimeSpan;
+            if (client.Timeout != Threading.Timeout.InfiniteTimeSpan) client.Timeout = Threading.Timeout.InfiniteTimeSpan;
 
             using var response = await client.GetAsync(requestUrl, HttpCompletionOption.ResponseHeadersRead);
+            response.EnsureSuccessStatusCode();
             var contentLength = response.Content.Headers.ContentLength;
 
             using var download = await response.Content.ReadAsStreamAsync();

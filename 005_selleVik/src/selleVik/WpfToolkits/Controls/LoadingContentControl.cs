@@ -64,14 +64,15 @@ namespace selleVik.WpfToolkits.Controls
         /// </summary>
         /// <param name="action">要执行的操作</param>
         /// <param name="text">要显示的文本</param>
-        public void StartLoadingByAction(Action action, string text)
+        /// <returns>完成或带着操作异常失败的任务</returns>
+        public Task StartLoadingByAction(Action action, string text)
         {
             // A null action shows nothing and leaves the current state untouched.
-            if (action == null) return;
+            if (action == null) return Task.CompletedTask;
 
-            // The task is not awaited. This call returns once the first delay starts, and the
-            // action runs afterwards.
-            this.StartLoadingByActionCore(action, text).ConfigureAwait(false);
+            // The task is returned, not awaited. This call returns once the first delay starts,
+            // the action runs afterwards, and an exception it throws faults the returned task.
+            return this.StartLoadingByActionCore(action, text);
         }
 
         /// <summary>

@@ -102,12 +102,12 @@ namespace selleVik.WpfToolkits.Controls
         {
             base.OnPreviewMouseLeftButtonUp(e);
             // A click inside the suggestion list leaves the popup as it is; a click anywhere else
-            // in the box opens it.
+            // in the box opens it when there are suggestions.
             var anchestor = ((DependencyObject)e.OriginalSource).FindAnchestor<ListBox>();
             if (anchestor != null && anchestor == _listBox)
             {
             }
-            else
+            else if (this.ItemsSource != null && this.ItemsSource.Count > 0)
                 _dropDownPopup.IsOpen = true;
         }
 

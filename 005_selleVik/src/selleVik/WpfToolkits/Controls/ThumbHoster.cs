@@ -174,7 +174,7 @@ namespace selleVik.WpfToolkits.Controls
                             continue;
                         }
                         // PointToScreen throws when the element is not connected to a presentation
-                        // source. The catch then leaves that hoster out of the map.
+                        // source. The catch then leaves that hoster out of the map and the list.
                         var pt = item.PointToScreen(new Point(1, 1));
                         // The screen box starts below the spacer and is shrunk by 3 units, so
                         // hosters that only touch do not count as overlapping.
@@ -183,7 +183,7 @@ namespace selleVik.WpfToolkits.Controls
                     }
                     catch
                     {
-
+                        orderedlist.Remove(item);
                     }
                 }
 

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media;
@@ -58,10 +59,22 @@ namespace selleVik.WpfToolkits.Src
 
         public static BitmapSource ToBitmapSource(this Bitmap bitmap)
         {
-            // Int32Rect.Empty converts the whole bitmap.
-            return Imaging.CreateBitmapSourceFromHBitmap(bitmap.GetHbitmap(), IntPtr.Zero,
-                Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            // Int32Rect.Empty converts the whole bitmap. The source holds a copy, so the GDI handle
+            // is deleted afterwards.
+            var hBitmap = bitmap.GetHbitmap();
+            try
+            {
+                return Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero,
+                    Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            }
+            finally
+            {
+                DeleteObject(hBitmap);
+            }
         }
+
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
 
         public static void Flatten(Bitmap bkLayer, Bitmap topLayer, Rectangle rectangle)
         {
