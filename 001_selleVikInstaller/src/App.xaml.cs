@@ -36,12 +36,12 @@ namespace selleVik.Installer
         }
         void TaskScheduler_UnobservedTaskException(object sender, UnobservedTaskExceptionEventArgs e)
         {
-            Log.Error("任务调度器中发生未处理的异常:" + e.ToString());
+            Log.Error("任务调度器中发生未处理的异常:" + e.Exception?.ToString());
         }
 
         void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
-            Log.Error("应用程序域中发生未处理的异常：" + e.ToString());
+            Log.Error("应用程序域中发生未处理的异常：" + e.ExceptionObject?.ToString());
         }
 
         private void App_DispatcherUnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e)

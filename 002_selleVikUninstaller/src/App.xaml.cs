@@ -65,12 +65,12 @@ namespace selleVik.Uninstaller
 
         private void TaskScheduler_UnobservedTaskException(object sender, UnobservedTaskExceptionEventArgs e)
         {
-            Log.Error($"任务调度器中发生未处理的异常:{e.ToString()}");
+            Log.Error($"任务调度器中发生未处理的异常:{e.Exception?.ToString()}");
         }
 
         private void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
-            Log.Error($"应用程序域中发生未处理的异常：{e.ToString()}");
+            Log.Error($"应用程序域中发生未处理的异常：{e.ExceptionObject?.ToString()}");
         }
 
         private void App_DispatcherUnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e)

@@ -434,7 +434,7 @@ namespace selleVik.Uninstaller
                 var apiBaseUrl = App.UrlPrefix.TrimEnd('/');
                 if (apiBaseUrl.EndsWith("/cmp", StringComparison.OrdinalIgnoreCase))
                     apiBaseUrl = apiBaseUrl.Substring(0, apiBaseUrl.Length - 4).TrimEnd('/');
-                var requestUrl = apiBaseUrl.UrlCombine($"cmp/UninstallPermission/GetBySchoolName?schoolName={schoolName}");
+                var requestUrl = apiBaseUrl.UrlCombine($"cmp/UninstallPermission/GetBySchoolName?schoolName={Uri.EscapeDataString(schoolName ?? "")}");
                 Log.Info($"卸载权限请求地址：{requestUrl}");
                 var jsonObject = await HttpFunctions.GetHttpRequest(requestUrl);
                 string resultno = jsonObject.SelectToken("result").ToString();
@@ -588,7 +588,9 @@ namespace selleVik.Uninstaller
                                     Log.Error($"Failed to delete service {serviceName}. Error code: {Marshal.GetLastWin32Error()}");
                                     succeeded = false;
                                 }
+                                Common.CloseServiceHandle(service);
                             }
+                            Common.CloseServiceHandle(scManager);
                         }
                     });
                 }
