@@ -7,9 +7,9 @@ using selleVik.Installer.Messager;
 using selleVik.Installer.Model;
 using selleVik.Installer.Models;
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
@@ -159,7 +159,7 @@ namespace selleVik.Tests
             other.timestamp = "t2";
             other.platform = "q";
             Assert.Equal(Make(), other);
-            Assert.Single(new System.Collections.Generic.HashSet<OwnInfo> { Make(), other });
+            Assert.Single(new HashSet<OwnInfo> { Make(), other });
 
             other.room = "303";
             Assert.NotEqual(Make(), other);
