@@ -33,9 +33,9 @@ namespace selleVik
             // reach the console through the root logger.
             BasicConfigurator.Configure(repository);
             logger = LogManager.GetLogger(repository.Name, channel);
-            if (repository is log4net.Repository.Hierarchy.Hierarchy)
+            if (repository is log4net.Repository.Hierarchy.Hierarchy hierarchy)
             {
-                if ((repository as log4net.Repository.Hierarchy.Hierarchy).GetLogger(channel) is log4net.Repository.Hierarchy.Logger log4net_logger)
+                if (hierarchy.GetLogger(channel) is log4net.Repository.Hierarchy.Logger log4net_logger)
                 {
                     foreach (var appender in channel.Appenders)
                     {
