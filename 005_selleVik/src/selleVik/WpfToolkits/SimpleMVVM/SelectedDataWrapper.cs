@@ -56,7 +56,7 @@ namespace selleVik.WpfToolkits.SimpleMVVM
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(SelectedIndex)));
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(SelectedNum)));
                 OnSelectedChanged();
-                OnPropertyChanged(dx.SelectedItem);
+                OnPropertyChanged(PropertyChangedArgs.SelectedItem);
             }
         }
 
@@ -69,7 +69,7 @@ namespace selleVik.WpfToolkits.SimpleMVVM
             {
                 if (string.Equals(_title, value, System.StringComparison.Ordinal)) return;
                 Set(nameof(Title), ref _title, value);
-                OnPropertyChanged(dx.Title);
+                OnPropertyChanged(PropertyChangedArgs.Title);
             }
         }
 
@@ -82,7 +82,7 @@ namespace selleVik.WpfToolkits.SimpleMVVM
             {
                 if (_isfocus == value) return;
                 Set(nameof(IsFocus), ref _isfocus, value);
-                OnPropertyChanged(dx.IsFocus);
+                OnPropertyChanged(PropertyChangedArgs.IsFocus);
             }
         }
 
@@ -97,7 +97,7 @@ namespace selleVik.WpfToolkits.SimpleMVVM
                 // Only an index from 0 to Count-1 changes the selection; any other value leaves it
                 // as it is.
                 if (value >= 0 && value < Count) SelectedItem = Items[value];
-                OnPropertyChanged(dx.SelectedIndex);
+                OnPropertyChanged(PropertyChangedArgs.SelectedIndex);
             }
         }
 
@@ -111,7 +111,7 @@ namespace selleVik.WpfToolkits.SimpleMVVM
                 if (_selectedNum == value) return;
                 // A number of 0 maps to index -1, which is out of range, so the selection stays.
                 SelectedIndex = value - 1;
-                OnPropertyChanged(dx.SelectedNum);
+                OnPropertyChanged(PropertyChangedArgs.SelectedNum);
             }
         }
 

@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using Microsoft.Win32;
 using StringParser = selleVik.WpfToolkits.Src.StringParser;
 using StringTagPair = selleVik.WpfToolkits.Src.StringTagPair;
-using galroVoExtensionMethod = selleVik.WpfToolkits.Src.galroVoExtensionMethod;
+using MultiScreenExtensionMethod = selleVik.WpfToolkits.Src.MultiScreenExtensionMethod;
 using System.Windows.Interop;
 using Win32 = selleVik.WpfToolkits.Src.Win32;
 using System.Windows.Threading;
@@ -304,7 +304,7 @@ namespace selleVik.WpfToolkits.Windows
         public void LocateToCenter()
         {
             WindowStartupLocation = System.Windows.WindowStartupLocation.Manual;
-            galroVoExtensionMethod.RelocateWindowForMultiScreen(this);
+            MultiScreenExtensionMethod.RelocateWindowForMultiScreen(this);
         }
 
         private void acceptButton_Click(object sender, RoutedEventArgs e)

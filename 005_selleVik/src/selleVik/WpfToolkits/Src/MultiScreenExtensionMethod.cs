@@ -9,7 +9,7 @@ namespace selleVik.WpfToolkits.Src
     /// <summary>
     /// Window placement across several screens, in WPF units.
     /// </summary>
-    public static class galroVoExtensionMethod
+    public static class MultiScreenExtensionMethod
     {
         /// <summary>
         /// Centres the window on the screen of its owner, else on the screen under the cursor.

@@ -5,7 +5,7 @@ namespace selleVik.WpfToolkits.SimpleMVVM
     /// <summary>
     /// Cached change notices, each named after its property.
     /// </summary>
-    internal static class dx
+    internal static class PropertyChangedArgs
     {
         internal static readonly PropertyChangedEventArgs SelectedItem = new PropertyChangedEventArgs(nameof(SelectedItem));
         internal static readonly PropertyChangedEventArgs Title = new PropertyChangedEventArgs(nameof(Title));
