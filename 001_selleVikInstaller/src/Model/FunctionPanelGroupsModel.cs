@@ -557,18 +557,16 @@ namespace selleVik.Installer.Model
                 // Common.PanelGroupFile.
                 var pathRoot =Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), "Application", "PanelGroup");
                 var target = Path.Combine(pathRoot, Common.PanelGroupFile);
-                List<FunctionPanelGroupsModel> appList = new List<FunctionPanelGroupsModel>();
                 // A missing file returns null rather than an empty list, so callers must check for
                 // null. An empty list comes back only when the file holds an empty
                 // FunctionPanelGroupList.
                 if (File.Exists(target))
                 {
-                    var stream = File.ReadAllText(target);
-                    var ss = JsonConvert.DeserializeObject<PanelGroupJsonModel>(stream);
+                    var json = File.ReadAllText(target);
+                    var panelGroupJson = JsonConvert.DeserializeObject<PanelGroupJsonModel>(json);
                     // If the file is empty or lacks FunctionPanelGroupList, this line throws. The
                     // catch below then turns that into null as well.
-                    appList = ss.FunctionPanelGroupList.ToList();
-                    return appList;
+                    return panelGroupJson.FunctionPanelGroupList.ToList();
                 }
                 else
                 {
@@ -602,10 +600,10 @@ namespace selleVik.Installer.Model
                         using (var reader = new StreamReader(stream))
                         {
                             var streamText = reader.ReadToEnd(); //读取stream转换为string类型的JSON文档
-                            var tt = JsonConvert.DeserializeObject<PanelGroupJsonModel>(streamText);
+                            var panelGroupJson = JsonConvert.DeserializeObject<PanelGroupJsonModel>(streamText);
                             // Only the group list is returned; CloudId from the same document is
                             // dropped.
-                            return tt.FunctionPanelGroupList.ToList();
+                            return panelGroupJson.FunctionPanelGroupList.ToList();
                         }
                     }
 

@@ -136,7 +136,7 @@ namespace System
         // aes加密为bytes
         public static byte[] ToAESEncryptBytes(this byte[] bytes, byte[] aesKey)
         {
-            byte[] encyptab = null;
+            byte[] encryptedBytes = null;
             try
             {
                 using (Aes aes = Aes.Create())
@@ -152,7 +152,7 @@ namespace System
                         {
                             writer.Write(bytes, 0, bytes.Length);
                         }
-                        encyptab = output.ToArray();
+                        encryptedBytes = output.ToArray();
                     }
                 }
             }
@@ -160,7 +160,7 @@ namespace System
             {
                 throw;
             }
-            return encyptab;
+            return encryptedBytes;
         }
     }
 

@@ -12,24 +12,24 @@ namespace selleVik.Installer.Model.ViewModels
     {
         private static string appName { get; set; } = "师大易教";//软件名称
         private static string Desktop { get; set; }//桌面路径
-        private static string AppsInkFolder { get; set; }//优课工具文件夹目录
+        private static string AppsLnkFolder { get; set; }//优课工具文件夹目录
         public static void ShortcutCheck()
         {
             Desktop = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
             //默认
             string source = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonPrograms), appName + ".lnk");
             if (File.Exists(source)) File.Delete(source);
-            AppsInkFolder = Path.Combine(Desktop, "瑞课工具");
-            if (Directory.Exists(AppsInkFolder)) Directory.Delete(AppsInkFolder, true);
+            AppsLnkFolder = Path.Combine(Desktop, "瑞课工具");
+            if (Directory.Exists(AppsLnkFolder)) Directory.Delete(AppsLnkFolder, true);
             //创建优课工具夹
-            AppsInkFolder = Path.Combine(Desktop, appName + "工具");
+            AppsLnkFolder = Path.Combine(Desktop, appName + "工具");
             var oldPath = Path.Combine("D:\\ApplicationData\\", appName + "工具");
             if (Directory.Exists(oldPath)) Directory.Delete(oldPath, true);
-            if (!Directory.Exists(AppsInkFolder))
+            if (!Directory.Exists(AppsLnkFolder))
             {
                 try
                 {
-                    Directory.CreateDirectory(AppsInkFolder);
+                    Directory.CreateDirectory(AppsLnkFolder);
                 }
                 catch (Exception ex)
                 {
@@ -38,25 +38,25 @@ namespace selleVik.Installer.Model.ViewModels
             }
 
             //查找启动图标
-            var laucherPath = FindLayoutController();
-            if (string.IsNullOrWhiteSpace(laucherPath))
+            var launcherPath = FindLayoutController();
+            if (string.IsNullOrWhiteSpace(launcherPath))
             {
-                Log.Warn($"查找启动文件失败，请稍后重试或重新安装。");
+                Log.Warn("查找启动文件失败，请稍后重试或重新安装。");
             }
-            var ink = FindLauncherInk(laucherPath);
-            if (!string.IsNullOrWhiteSpace(laucherPath) && string.IsNullOrWhiteSpace(ink))
+            var lnk = FindLauncherLnk(launcherPath);
+            if (!string.IsNullOrWhiteSpace(launcherPath) && string.IsNullOrWhiteSpace(lnk))
             {
-                ink = Path.Combine(Desktop, appName + ".lnk");
-                if (File.Exists(ink))
+                lnk = Path.Combine(Desktop, appName + ".lnk");
+                if (File.Exists(lnk))
                 {
-                    File.Delete(ink);
+                    File.Delete(lnk);
                 }
-                CreateShortcutOnDesktop(appName, laucherPath);
+                CreateShortcutOnDesktop(appName, launcherPath);
             }
             //删除快捷方式
             try
             {
-                var lnks = Directory.GetFiles(AppsInkFolder, "*.lnk");
+                var lnks = Directory.GetFiles(AppsLnkFolder, "*.lnk");
                 foreach (var iPath in lnks)
                 {
                     File.Delete(iPath);
@@ -84,7 +84,7 @@ namespace selleVik.Installer.Model.ViewModels
                     var setting = await Messager.SettingHelper.GetSettingAsync();
                     if (setting?.UserType == UserType.学校用户 && setting?.ComputerType == ComputerType.公共电脑 && (setting?.DeviceRole == "1" || setting?.DeviceRole == "2"))
                     {
-                        CreateHelpShortcut(AppsInkFolder);
+                        CreateHelpShortcut(AppsLnkFolder);
                     }
                 }).ContinueWith(t => Log.Error("创建求助快捷方式错误：" + t.Exception), TaskContinuationOptions.OnlyOnFaulted);
             }
@@ -124,7 +124,7 @@ namespace selleVik.Installer.Model.ViewModels
         }
 
 
-        private static string FindLauncherInk(string laucherPath)
+        private static string FindLauncherLnk(string launcherPath)
         {
             var lnks = Directory.GetFiles(Desktop);
             var path = "";
@@ -136,7 +136,7 @@ namespace selleVik.Installer.Model.ViewModels
                 }
                 var target = GetShortcutTargetFile(iPath);
 
-                if (target == laucherPath)
+                if (target == launcherPath)
                 {
                     path = iPath;
                 }
@@ -206,8 +206,8 @@ namespace selleVik.Installer.Model.ViewModels
         public static void CreateShortcut(FunctionPanelGroupsModel appitem)
         {
             string relativePath = Path.Combine(Common.InstallerPath, appitem.RelativeExePath);
-            var ink = FindAppInk(relativePath);
-            if (string.IsNullOrWhiteSpace(ink))
+            var lnk = FindAppLnk(relativePath);
+            if (string.IsNullOrWhiteSpace(lnk))
             {
 
                 using (ShellObject k = ShellObject.FromParsingName(relativePath))
@@ -215,17 +215,17 @@ namespace selleVik.Installer.Model.ViewModels
                     if (!string.IsNullOrWhiteSpace(k.Properties.System.FileDescription.Value))
                     {
 
-                        string desktop = appitem.Name;
+                        string shortcutName = appitem.Name;
                         if (Desktop == null)
                         {
                             Desktop = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
                         }
-                        ink = Path.Combine(Desktop, desktop + ".lnk");
-                        if (File.Exists(ink))
+                        lnk = Path.Combine(Desktop, shortcutName + ".lnk");
+                        if (File.Exists(lnk))
                         {
-                            File.Delete(ink);
+                            File.Delete(lnk);
                         }
-                        CreateShortcut(AppsInkFolder, desktop, relativePath);
+                        CreateShortcut(AppsLnkFolder, shortcutName, relativePath);
 
                     }
 
@@ -233,13 +233,13 @@ namespace selleVik.Installer.Model.ViewModels
             }
         }
 
-        public static string FindAppInk(string appPath)
+        public static string FindAppLnk(string appPath)
         {
-            if (string.IsNullOrEmpty(AppsInkFolder))
+            if (string.IsNullOrEmpty(AppsLnkFolder))
             {
-                GetAppsInkFolder();
+                GetAppsLnkFolder();
             }
-            var lnks = Directory.GetFiles(AppsInkFolder);
+            var lnks = Directory.GetFiles(AppsLnkFolder);
             var path = "";
             foreach (var iPath in lnks)
             {
@@ -257,10 +257,10 @@ namespace selleVik.Installer.Model.ViewModels
             return path;
         }
 
-        private static void GetAppsInkFolder()
+        private static void GetAppsLnkFolder()
         {
             if (Desktop == null) Desktop = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-            AppsInkFolder = Path.Combine(Desktop, appName + "工具");
+            AppsLnkFolder = Path.Combine(Desktop, appName + "工具");
         }
     }
 }
