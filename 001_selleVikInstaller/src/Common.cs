@@ -261,8 +261,7 @@ namespace selleVik.Installer
                 if (id != null && !string.IsNullOrWhiteSpace(id))
                     return id;
 
-                var registerId = "0";
-                return registerId;
+                return "0";
             }
             set
             {
@@ -346,7 +345,7 @@ namespace selleVik.Installer
         /// </summary>
         public static string InstallerShieldUninstaller
         {
-            get { return selleVik.Installer.Helper.RegHelper.GetInstallShieldRegistry("UninstallString"); }
+            get { return RegHelper.GetInstallShieldRegistry("UninstallString"); }
         }
 
         /// <summary>
@@ -355,8 +354,7 @@ namespace selleVik.Installer
         /// <returns></returns>
         public static MessageBoxResult CloseingMessage()
         {
-            var messageBoxResult = MessageBox.Show("当前操作尚未完成，确定要退出安装程序吗？", "退出安装", MessageBoxButton.YesNo);
-            return messageBoxResult;
+            return MessageBox.Show("当前操作尚未完成，确定要退出安装程序吗？", "退出安装", MessageBoxButton.YesNo);
         }
     }
 }

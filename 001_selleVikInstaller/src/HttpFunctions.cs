@@ -44,8 +44,7 @@ namespace selleVik.Installer
         public static async Task<JObject> GetHttpRequest(string url, CancellationToken token = default)
         {
             var resStr = await _signHttpClient.GetAsync<string>(url, token);
-            var resObj = JObject.Parse(resStr);
-            return resObj;
+            return JObject.Parse(resStr);
         }
 
         /// <summary>
@@ -54,8 +53,7 @@ namespace selleVik.Installer
         public static async Task<JObject> PostHttpRequest(string url, string reqStr, CancellationToken token = default)
         {
             var resStr = await _signHttpClient.PostAsync<string>(url, reqStr, token);
-            var resObj = JObject.Parse(resStr);
-            return resObj;
+            return JObject.Parse(resStr);
         }
     }
 }

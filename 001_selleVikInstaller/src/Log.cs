@@ -30,7 +30,7 @@ namespace selleVik.Installer
 
             // New writes always go to log.0.log; older files are shifted up to log.1, log.2 and so
             // on.
-            var logFile = Path.Combine(_logFolder, $"log.0.log");
+            var logFile = Path.Combine(_logFolder, "log.0.log");
 
             _fileStream = new FileStream(logFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
 
@@ -113,7 +113,7 @@ namespace selleVik.Installer
                         }
                     }
 
-                    logFile = Path.Combine(_logFolder, $"log.0.log");
+                    logFile = Path.Combine(_logFolder, "log.0.log");
                     _fileStream = new FileStream(logFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
                 }
             }

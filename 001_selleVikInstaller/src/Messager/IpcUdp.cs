@@ -80,7 +80,7 @@ namespace selleVik.Installer.Messager
                 }
                 catch (Exception ex)
                 {
-                    if (DateTime.Now.Ticks - now > 30 * 60 * 10000000L)//30分钟
+                    if (DateTime.Now.Ticks - now > 30 * 60 * TimeSpan.TicksPerSecond)//30分钟
                     {
                         Log.Error($"IpcUdp -> LoopRun发生异常：{ex.Message}");
                         now = DateTime.Now.Ticks;
@@ -135,12 +135,12 @@ namespace selleVik.Installer.Messager
         {
             if (_udpClient == null)
             {
-                Log.Error($"IpcUdp 初始化失败，返回");
+                Log.Error("IpcUdp 初始化失败，返回");
                 return false;
             }
             if (msgBytes?.Length > MaxMessageSize)
             {
-                Log.Error($"发送数据长度不能超过1M，返回");
+                Log.Error("发送数据长度不能超过1M，返回");
                 return false;
             }
             var id = Guid.NewGuid().ToString("N");
@@ -199,7 +199,7 @@ namespace selleVik.Installer.Messager
             if (!obDic.ContainsKey(command)) return;
             lock (obDic[command])
             {
-                var count = obDic[command].RemoveAll(sub => !sub.Item1.IsAlive || sub.Item1.Target == subscriber);
+                obDic[command].RemoveAll(sub => !sub.Item1.IsAlive || sub.Item1.Target == subscriber);
                 if (!obDic[command].Any())//如果没有订阅对象，删除
                 {
                     obDic.TryRemove(command, out _);

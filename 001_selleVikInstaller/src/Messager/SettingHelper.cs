@@ -40,7 +40,7 @@ namespace selleVik.Installer.Messager
         /// <summary>
         /// 新的配置文件
         /// </summary>
-        public static string NewSettingPath => ConfigHelper.RootFolder.PathCombine($"settingv1.json");
+        public static string NewSettingPath => ConfigHelper.RootFolder.PathCombine("settingv1.json");
 
 
         private static string PrefixUrl => App.UrlPrefix;
@@ -204,7 +204,7 @@ namespace selleVik.Installer.Messager
                         // migration attempt.
                         var machineID = GetDalmerenValue("MachineID") ?? Guid.NewGuid().ToString();
                         var deviceRole = GetDalmerenValue("PrimaryScreen.DeviceRole") ?? "0";
-                        var muticastChannel = GetDalmerenValue("selleVik.MuticastChannel") ?? "224.138.1.106";
+                        var muticastChannel = GetDalmerenValue("selleVik.MuticastChannel") ?? Common.DefaultMuticastChannel;
                         var machineName = GetDalmerenValue("MachineName") ?? Environment.MachineName;
 
                         // The JSON file supplies the remaining fields. Registry values and the
@@ -567,7 +567,7 @@ namespace selleVik.Installer.Messager
         {
             try
             {
-                using (RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Dalmeren.selleVik", false))
+                using (RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(RegHelper.SelleVikKey, false))
                 {
                     // An absent key, an absent value or a whitespace-only value all map to null,
                     // so callers' ?? defaults apply.

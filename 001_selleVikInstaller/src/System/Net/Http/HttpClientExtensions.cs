@@ -134,7 +134,7 @@ namespace System.Net.Http
                 {
                     response.EnsureSuccessStatusCode();
 
-                    if (from > 0 && ((int)response.StatusCode != 206 || response.Content.Headers.ContentRange?.From != from))
+                    if (from > 0 && (response.StatusCode != HttpStatusCode.PartialContent || response.Content.Headers.ContentRange?.From != from))
                         throw new HttpRequestException("服务器未按请求的字节位置返回断点数据");
 
                     var contentLength = response.Content.Headers.ContentLength;
