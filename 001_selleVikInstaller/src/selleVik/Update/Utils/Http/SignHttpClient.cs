@@ -39,7 +39,7 @@ namespace selleVik.Update.Utils.Http
     class SignClientHandler : HttpClientHandler
     {
         // 网络时间
-        public DateTime Now { get => _now.Add(TimeSpan.FromMilliseconds((DateTime.Now.Ticks - _ticks) / 10000)); set { _now = value; _ticks = DateTime.Now.Ticks; } }
+        public DateTime Now { get => _now.Add(TimeSpan.FromMilliseconds((DateTime.Now.Ticks - _ticks) / TimeSpan.TicksPerMillisecond)); set { _now = value; _ticks = DateTime.Now.Ticks; } }
 
         string _appId;
         string _appKey;
@@ -80,8 +80,8 @@ namespace selleVik.Update.Utils.Http
         {
             using (var hmac = new HMACSHA1(Encoding.UTF8.GetBytes(appKey)))
             {
-                var Signiture = hmac.ComputeHash(Encoding.UTF8.GetBytes(signStr.ToString()));
-                return Convert.ToBase64String(Signiture);
+                var signature = hmac.ComputeHash(Encoding.UTF8.GetBytes(signStr));
+                return Convert.ToBase64String(signature);
             }
         }
 
