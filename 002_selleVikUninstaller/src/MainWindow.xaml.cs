@@ -19,13 +19,10 @@ using System.Windows.Input;
 
 namespace selleVik.Uninstaller
 {
-    using System;
-    using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Media.Animation;
     using System.ServiceProcess;
     using Microsoft.Win32;
-    using System.Runtime.InteropServices;
 
     /// <summary>
     /// MainWindow.xaml 的交互逻辑
@@ -87,7 +84,6 @@ namespace selleVik.Uninstaller
             this.Closing += MainWindow_Closing;
 
             ///获取公共文档目录
-            string categoryPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments);
 
 
             if (Common.IsShowMessage)
@@ -191,7 +187,7 @@ namespace selleVik.Uninstaller
             }
             else
             {
-                MessageBoxResult result = Common.CloseingMessage();
+                Common.CloseingMessage();
                 e.Cancel = true;
             }
         }
@@ -229,7 +225,6 @@ namespace selleVik.Uninstaller
                 {
                     if (string.IsNullOrEmpty(SchoolName))
                     {
-                        string errorMessage = $"Uninstaller->未获取到基本信息，用户类型为:{UserType.ToString()}, 角色为：{DeviceRole}";
 
                         Log.Error($"Uninstaller->未获取到基本信息，用户类型为:{UserType.ToString()}");
                     }
@@ -263,7 +258,7 @@ namespace selleVik.Uninstaller
                 await SendBehaviorLog();
 
                 ProcessText = "正在停止师大易教服务";
-                if (!await DeleteSerives())
+                if (!await DeleteServices())
                 {
                     Common.IfCanUninstall = false;
                     MessageBox.Show("部分师大易教服务未能停止，卸载暂时无法继续。请稍后重试。", "卸载提示", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -288,7 +283,7 @@ namespace selleVik.Uninstaller
                 await DeleteRegkey();
 
                 ProcessText = "正在删除快捷方式";
-                await DeleteShotcut();
+                await DeleteShortcut();
                 await DeleteSetupFile();
 
                 if (!_cleanupStarted) StartUninstallCleanup(installedPath, !App.IsUpgrade);
@@ -312,8 +307,6 @@ namespace selleVik.Uninstaller
             {
                 await Task.Run(async () =>
                 {
-
-                    var installedPath = Common.InstalledPath;
 
                     SettingModel setting = await Messager.SettingHelper.GetFastSettingAsync();
 
@@ -486,8 +479,8 @@ namespace selleVik.Uninstaller
                 {
                     var setSchoolTask = Task.Run(() =>
                     {
-                        var proces = System.Diagnostics.Process.Start(filePath, "uninstall exist");
-                        proces.WaitForExit();
+                        var process = System.Diagnostics.Process.Start(filePath, "uninstall exist");
+                        process.WaitForExit();
                     }, setSchool.Token);
 
                     if (await Task.WhenAny(setSchoolTask, Task.Delay(10000)) == setSchoolTask)
@@ -532,7 +525,7 @@ namespace selleVik.Uninstaller
         }
 
         //删除服务
-        private async Task<bool> DeleteSerives()
+        private async Task<bool> DeleteServices()
         {
             var succeeded = true;
             try
@@ -1117,7 +1110,7 @@ namespace selleVik.Uninstaller
 
 
         //删除快捷方式
-        private async Task DeleteShotcut()
+        private async Task DeleteShortcut()
         {
             ProcessValue = 90; // 模拟进度
             await Task.Delay(200); // 模拟异步操作

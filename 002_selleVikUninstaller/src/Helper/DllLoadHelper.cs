@@ -39,10 +39,10 @@ namespace selleVik.Uninstaller.Helper
                 {
                     if (stream != null)
                     {
-                        var assblyData = new Byte[stream.Length];
+                        var assemblyData = new Byte[stream.Length];
                         // A single Read call is assumed to fill the whole buffer.
-                        stream.Read(assblyData, 0, assblyData.Length);
-                        return Assembly.Load(assblyData);
+                        stream.Read(assemblyData, 0, assemblyData.Length);
+                        return Assembly.Load(assemblyData);
                     }
                 }
             }

@@ -51,8 +51,7 @@ namespace selleVik.Uninstaller.Messager
                         try
                         {
                             //1、获取本机配置信息
-                            var localSetting = await GetLocalSettingAsync();
-                            return localSetting;
+                            return await GetLocalSettingAsync();
                         }
                         catch (Exception ex)
                         {
@@ -60,7 +59,7 @@ namespace selleVik.Uninstaller.Messager
                         }
                     }
 
-                    Log.Warn($"未获取到本地设置文件");
+                    Log.Warn("未获取到本地设置文件");
 
                     return null;
                 }
@@ -174,7 +173,7 @@ namespace selleVik.Uninstaller.Messager
         {
             if (!File.Exists(NewSettingPath))
             {
-                Log.Warn($"获取本地配置信息失败：文件不存在");
+                Log.Warn("获取本地配置信息失败：文件不存在");
                 return null;
             }
 
@@ -195,8 +194,7 @@ namespace selleVik.Uninstaller.Messager
 
                             try
                             {
-                                var setting = JsonConvert.DeserializeObject<SettingModel>(json);
-                                return setting;
+                                return JsonConvert.DeserializeObject<SettingModel>(json);
                             }
                             catch (Exception ex)
                             {
@@ -241,7 +239,7 @@ namespace selleVik.Uninstaller.Messager
         {
             try
             {
-                using (var registryKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Dalmeren.selleVik", false))
+                using (var registryKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(RegHelper.SelleVikKey, false))
                 {
                     var result = registryKey?.GetValue(name)?.ToString()?.Trim();
                     // Blank or whitespace registry values are reported as null so callers apply
