@@ -84,50 +84,45 @@ public static class Common
         // ContentControl and ItemsControl checks are nested because both derive from Control.
         if (elem is Control)
         {
-            var ctr = elem;
-            ctr.ClearValue(Control.TemplateProperty);
-            ctr.ClearValue(Control.FontFamilyProperty);
-            ctr.ClearValue(Control.FontSizeProperty);
+            elem.ClearValue(Control.TemplateProperty);
+            elem.ClearValue(Control.FontFamilyProperty);
+            elem.ClearValue(Control.FontSizeProperty);
 
             if (elem is ContentControl)
             {
-                var ctrContent = elem;
-                ctrContent.ClearValue(ContentControl.ContentProperty);
-                ctrContent.ClearValue(Control.PaddingProperty);
-                ctrContent.ClearValue(ContentControl.ContentTemplateProperty);
-                ctrContent.ClearValue(ContentControl.ContentStringFormatProperty);
-                ctrContent.ClearValue(Control.HorizontalContentAlignmentProperty);
-                ctrContent.ClearValue(Control.VerticalContentAlignmentProperty);
+                elem.ClearValue(ContentControl.ContentProperty);
+                elem.ClearValue(Control.PaddingProperty);
+                elem.ClearValue(ContentControl.ContentTemplateProperty);
+                elem.ClearValue(ContentControl.ContentStringFormatProperty);
+                elem.ClearValue(Control.HorizontalContentAlignmentProperty);
+                elem.ClearValue(Control.VerticalContentAlignmentProperty);
 
                 // ClearValue is defined on DependencyObject, so clearing a property the element
                 // type does not own never throws. The button and header properties are cleared for
                 // every ContentControl, not just for buttons.
-                var btn = elem;
-                btn.ClearValue(System.Windows.Controls.Primitives.ButtonBase.CommandParameterProperty);
-                btn.ClearValue(System.Windows.Controls.Primitives.ButtonBase.CommandProperty);
-                btn.ClearValue(System.Windows.Controls.Primitives.ButtonBase.CommandTargetProperty);
+                elem.ClearValue(System.Windows.Controls.Primitives.ButtonBase.CommandParameterProperty);
+                elem.ClearValue(System.Windows.Controls.Primitives.ButtonBase.CommandProperty);
+                elem.ClearValue(System.Windows.Controls.Primitives.ButtonBase.CommandTargetProperty);
 
-                var h = elem;
-                h.ClearValue(HeaderedContentControl.HeaderProperty);
-                h.ClearValue(HeaderedContentControl.HeaderTemplateProperty);
-                h.ClearValue(HeaderedContentControl.HeaderStringFormatProperty);
+                elem.ClearValue(HeaderedContentControl.HeaderProperty);
+                elem.ClearValue(HeaderedContentControl.HeaderTemplateProperty);
+                elem.ClearValue(HeaderedContentControl.HeaderStringFormatProperty);
             }
 
             if (elem is ItemsControl)
             {
-                var itemsElem = elem;
-                itemsElem.ClearValue(ItemsControl.GroupStyleSelectorProperty);
-                itemsElem.ClearValue(ItemsControl.ItemContainerStyleProperty);
-                itemsElem.ClearValue(ItemsControl.ItemContainerStyleSelectorProperty);
-                itemsElem.ClearValue(ItemsControl.ItemsPanelProperty);
-                itemsElem.ClearValue(ItemsControl.ItemStringFormatProperty);
-                itemsElem.ClearValue(ItemsControl.ItemTemplateProperty);
-                itemsElem.ClearValue(ItemsControl.ItemTemplateSelectorProperty);
+                elem.ClearValue(ItemsControl.GroupStyleSelectorProperty);
+                elem.ClearValue(ItemsControl.ItemContainerStyleProperty);
+                elem.ClearValue(ItemsControl.ItemContainerStyleSelectorProperty);
+                elem.ClearValue(ItemsControl.ItemsPanelProperty);
+                elem.ClearValue(ItemsControl.ItemStringFormatProperty);
+                elem.ClearValue(ItemsControl.ItemTemplateProperty);
+                elem.ClearValue(ItemsControl.ItemTemplateSelectorProperty);
                 // Items.Clear throws while ItemsSource is set, and clearing ItemsSource can also
                 // throw. Each step is wrapped on its own so that one failure does not skip the
                 // other.
-                try { (itemsElem as ItemsControl).Items.Clear(); } catch { }
-                try { itemsElem.ClearValue(ItemsControl.ItemsSourceProperty); } catch { }
+                try { (elem as ItemsControl).Items.Clear(); } catch { }
+                try { elem.ClearValue(ItemsControl.ItemsSourceProperty); } catch { }
             }
         }
         else if (elem is Panel)
@@ -256,12 +251,11 @@ public static class Common
                 return (T)obj;
             else
             {
-                object tmp = obj;
                 TypeConverter tc = TypeDescriptor.GetConverter(typeof(T));
                 // Values of any other type go through their invariant string form. For example,
                 // the long 5 becomes "5", which converts to the int 5. Conversion failures
                 // propagate to the caller.
-                return (T)tc.ConvertFromInvariantString(Convert.ToString(tmp, CultureInfo.InvariantCulture));
+                return (T)tc.ConvertFromInvariantString(Convert.ToString(obj, CultureInfo.InvariantCulture));
             }
         }
         else
@@ -308,9 +302,8 @@ public static class Common
                     return (T)obj;
                 else
                 {
-                    object tmp = obj;
                     TypeConverter tc = TypeDescriptor.GetConverter(typeof(T));
-                    return (T)tc.ConvertFromInvariantString(Convert.ToString(tmp, CultureInfo.InvariantCulture));
+                    return (T)tc.ConvertFromInvariantString(Convert.ToString(obj, CultureInfo.InvariantCulture));
                 }
             }
             else
@@ -338,9 +331,8 @@ public static class Common
                     return new T?((T)obj);
                 else
                 {
-                    object tmp = obj;
                     TypeConverter tc = TypeDescriptor.GetConverter(typeof(T));
-                    return new T?((T)tc.ConvertFromInvariantString(Convert.ToString(tmp, CultureInfo.InvariantCulture)));
+                    return new T?((T)tc.ConvertFromInvariantString(Convert.ToString(obj, CultureInfo.InvariantCulture)));
                 }
             }
             else

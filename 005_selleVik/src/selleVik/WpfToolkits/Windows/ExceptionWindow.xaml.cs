@@ -29,7 +29,6 @@ namespace selleVik.WpfToolkits.Windows
         public static void Default_Got_AppDispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
         {
             int waitsecond = 3;
-            string str = "“" + e.Exception.Message + "”" + System.Environment.NewLine + System.Environment.NewLine + "发生了未处理的异常。";
             ExceptionWindow.ShowErrorWithException(e.Exception, "错误",waitsecond);
             e.Handled = true;
         }
@@ -96,7 +95,7 @@ namespace selleVik.WpfToolkits.Windows
                     // Without a countdown the dialog records itself as DialogOwner, so further
                     // error dialogs raised meanwhile are owned by it, and the slot is cleared once
                     // it closes.
-                    if (DialogOwner != null && DialogOwner != null)
+                    if (DialogOwner != null)
                         errdialog.Owner = DialogOwner;
                     else
                         if( waitsecond<=0)
@@ -124,7 +123,6 @@ namespace selleVik.WpfToolkits.Windows
             if (InnerEx == null)
                 return null;
             int waitsecond = 3;
-            string str = "“" + InnerEx.Message + "”" + System.Environment.NewLine + System.Environment.NewLine + "发生了未处理的异常。";
             return ExceptionWindow.ShowErrorWithException(InnerEx, "错误", waitsecond);
         }
     }

@@ -197,7 +197,7 @@ namespace selleVik.WpfToolkits.Windows
         /// Clicking the notification runs the optional callback, then closes at once without the
         /// fade.
         /// </summary>
-        private void ExcuOpenCommand(object sender, ExecutedRoutedEventArgs e)
+        private void ExecuteOpenCommand(object sender, ExecutedRoutedEventArgs e)
         {
             if (this._clickAction != null)
             {
