@@ -108,13 +108,7 @@ namespace selleVik.WpfToolkits.Controls
             else
             {
                 this.LoadingText = text;
-                try
-                {
-                    action.Invoke();
-                }
-                finally
-                {
-                }
+                action.Invoke();
             }
         }
     }

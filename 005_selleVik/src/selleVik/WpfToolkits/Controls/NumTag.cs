@@ -59,8 +59,8 @@ namespace selleVik.WpfToolkits.Controls
         /// </summary>
         private static void CommonPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var txt = d as NumTag;
-            txt?.Refresh();
+            var numTag = d as NumTag;
+            numTag?.Refresh();
         }
 
         private void Refresh()

@@ -81,9 +81,8 @@ namespace selleVik.WpfToolkits.Controls
         protected override void OnIsKeyboardFocusWithinChanged(DependencyPropertyChangedEventArgs e)
         {
             base.OnIsKeyboardFocusWithinChanged(e);
-            if (e.NewValue is bool)
+            if (e.NewValue is bool isFocusWithin)
             {
-                var obj = (bool)e.NewValue;
                 if (this.ItemsSource == null || this.ItemsSource.Count == 0)
                 {
                     _dropDownPopup.StaysOpen = false;
@@ -91,8 +90,8 @@ namespace selleVik.WpfToolkits.Controls
                 }
                 else
                 {
-                    _dropDownPopup.StaysOpen = obj;
-                    _dropDownPopup.IsOpen = obj;
+                    _dropDownPopup.StaysOpen = isFocusWithin;
+                    _dropDownPopup.IsOpen = isFocusWithin;
                 }
             }
         }

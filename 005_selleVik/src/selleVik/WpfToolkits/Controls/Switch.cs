@@ -130,9 +130,9 @@ namespace selleVik.WpfToolkits.Controls
         /// </summary>
         public override void OnApplyTemplate()
         {
-            var HorizontalDistance = GetTemplateChild("PART_UncheckedStoryFrame") as EasingDoubleKeyFrame;
-            var Width = this.Width - ThumbWidth;
-            HorizontalDistance.Value = Width * -1;
+            var horizontalDistance = GetTemplateChild("PART_UncheckedStoryFrame") as EasingDoubleKeyFrame;
+            var distance = Width - ThumbWidth;
+            horizontalDistance.Value = distance * -1;
 
             var uncheckedBg = GetTemplateChild("PART_UncheckedBackgroundStoryFrame") as EasingColorKeyFrame;
             uncheckedBg.Value = UnCheckBackground;

@@ -39,9 +39,9 @@ namespace selleVik.WpfToolkits.Src
         {
             // Vector.AngleBetween gives a signed angle in degrees from the start leg to the end
             // leg, so swapping start and end flips the sign.
-            var VectorS = start - center;
-            var VectorE = end - center;
-            return Vector.AngleBetween(VectorS, VectorE);
+            var vectorS = start - center;
+            var vectorE = end - center;
+            return Vector.AngleBetween(vectorS, vectorE);
         }
 
         /// <summary>
@@ -73,8 +73,8 @@ namespace selleVik.WpfToolkits.Src
             var center = new Point(0, 0);
             // This is the reference direction along +X. Its length of 100 does not affect the
             // angle.
-            var xAixl = center.Move(100) - center;
-            return Vector.AngleBetween(xAixl, vector);
+            var xAxis = center.Move(100) - center;
+            return Vector.AngleBetween(xAxis, vector);
         }
 
         /// <summary>
@@ -87,8 +87,8 @@ namespace selleVik.WpfToolkits.Src
             var center = new Point(0, 0);
             // This is the reference direction along +Y, which points downward in WPF screen
             // coordinates.
-            var yAixl = center.Move(0, 100) - center;
-            return Vector.AngleBetween(yAixl, vector);
+            var yAxis = center.Move(0, 100) - center;
+            return Vector.AngleBetween(yAxis, vector);
         }
 
         /// <summary>
