@@ -27,7 +27,7 @@ namespace selleVik.Installer.Model {
         public static List<AreaModel> GetAreaList() {
             try {
                 var assembly = System.Reflection.Assembly.GetExecutingAssembly();
-                using (Stream stream = assembly.GetManifestResourceStream("selleVik.Installer.Resources.area.json")) {
+                using (Stream stream = assembly.GetManifestResourceStream("selleVik.Installer.Resources." + Common.AreaFile)) {
                     if (stream != null) {
                         using (StreamReader sr = new StreamReader(stream)) {
                             string json = sr.ReadToEnd();

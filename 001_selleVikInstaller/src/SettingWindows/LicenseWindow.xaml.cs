@@ -25,10 +25,10 @@ namespace selleVik.Installer.SettingWindows
         {
             try
             {
-                string rtfFilePath = System.IO.Path.Combine(Common.InstallerTempPath, "License.rtf");
+                string rtfFilePath = System.IO.Path.Combine(Common.InstallerTempPath, Common.RTFFile);
                 // A wrong resource name yields a null stream, so CopyTo throws and lands in the
                 // catch below.
-                using (var streams = Assembly.GetExecutingAssembly().GetManifestResourceStream("selleVik.Installer.Resources.License.rtf"))
+                using (var streams = Assembly.GetExecutingAssembly().GetManifestResourceStream("selleVik.Installer.Resources." + Common.RTFFile))
                 {
                     // FileMode.Create overwrites a copy left by an earlier run.
                     using (var fileStream = new FileStream(rtfFilePath, FileMode.Create))

@@ -23,7 +23,7 @@ namespace selleVik.Installer.Model.ViewModels
             if (Directory.Exists(AppsLnkFolder)) Directory.Delete(AppsLnkFolder, true);
             //创建优课工具夹
             AppsLnkFolder = Path.Combine(Desktop, appName + "工具");
-            var oldPath = Path.Combine("D:\\ApplicationData\\", appName + "工具");
+            var oldPath = Path.Combine(Common.DataPath, appName + "工具");
             if (Directory.Exists(oldPath)) Directory.Delete(oldPath, true);
             if (!Directory.Exists(AppsLnkFolder))
             {
